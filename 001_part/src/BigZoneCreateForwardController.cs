@@ -74,14 +74,15 @@ public class BigZoneCreateForwardController : BaseController
                 // The "eye_height" value is negated and used as the floor y, and every boundary
                 // point is placed at that height.
                 MainScript.Instance.ChangeSafeAreaYPosAuto(-dimension, floorHeight);
-                if (res == pvrResult.PVR_ERROR_NONE) {
+                if (res == pvrResult.pvr_success) {
+                    pointsList = new List<Vector3>();
                     for (int i = 0; i < boundary.Length; i++) {
                         // The boundary's 2D y maps to negative z. For example, with h the
                         // "eye_height" value, (1, 2) becomes (1, -h, -2).
                         Vector3 point = new Vector3(boundary[i].x, -dimension, -boundary[i].y);
                         pointsList.Add(point);
                     }
-                    MainScript.Instance.RefreshGroundPosList(pointsList);
+                    MainScript.Instance.RefreshGroundPosList(new List<Vector3>(pointsList));
 
                     // The first point is appended after the ground list is refreshed, so only the
                     // line closes into a loop. That is why the count is size + 1.

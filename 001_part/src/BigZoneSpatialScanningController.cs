@@ -201,7 +201,7 @@ public class BigZoneSpatialScanningController : BaseController
             return;
         }
         // B 键
-        if (buttonNum == PVR.pvrButton.B && eventType == MainScript.EventType.Up && aimType == MainScript.AimType.Right)
+        if (buttonNum == PVR.pvrButton.HomeTrigger && eventType == MainScript.EventType.Up && aimType == MainScript.AimType.Right)
         {
             // 停止扫描
             isScanning = false;

@@ -199,12 +199,12 @@ public class BigZoneVertexDrawController : BaseController
         {
             case MainScript.EventType.Down:
                 // grip键，且击中了顶点
-                if (buttonNum == PVR.pvrButton.GRIP && points.Count > 0 && hitGameObject != null && mainAim == aimType)
+                if (buttonNum == PVR.pvrButton.GripTrigger && points.Count > 0 && hitGameObject != null && mainAim == aimType)
                 {
                     dealWithGripDown(rayPos, rayDirection, hitGameObject);
                 }
                 // b 键
-                else if (buttonNum == PVR.pvrButton.B && aimType == MainScript.AimType.Right)
+                else if (buttonNum == PVR.pvrButton.HomeTrigger && aimType == MainScript.AimType.Right)
                 {
                     // Holding B deletes the last vertex at once and then every intervalTime
                     // seconds until it is released.
@@ -218,7 +218,7 @@ public class BigZoneVertexDrawController : BaseController
                 }
                 break;
             case MainScript.EventType.Up:
-                if (buttonNum == PVR.pvrButton.B && aimType == MainScript.AimType.Right)
+                if (buttonNum == PVR.pvrButton.HomeTrigger && aimType == MainScript.AimType.Right)
                 {
                     if (destoryVertexCoroutine != null)
                     {
@@ -232,7 +232,7 @@ public class BigZoneVertexDrawController : BaseController
                     }
                 }
                 // 顶点拖动结束
-                if (buttonNum == PVR.pvrButton.GRIP && mainAim == aimType)
+                if (buttonNum == PVR.pvrButton.GripTrigger && mainAim == aimType)
                 {
                     isVertexDraged = false;
                     currentHitGameObj = null;

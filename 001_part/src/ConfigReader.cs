@@ -2,7 +2,6 @@ using System.Text;
 using UnityEngine;
 using System.IO;
 using UnityEngine.Events;
-using PVR.Utils;
 
 internal class ConfigReader 
 {
@@ -37,6 +36,10 @@ internal class ConfigReader
     public PvrGuardian loadContent(string content)
     {
         PvrGuardian pvrGuardian = new PvrGuardian();
+        foreach (string line in content.Split('\n'))
+        {
+            pvrGuardian.importLine(line);
+        }
         //关键数据校验，缺省
         if (pvrGuardian.cGroundY < 0.000001 && pvrGuardian.cGroundY > -0.000001)
         {

@@ -87,7 +87,7 @@ public class CustomCreateBorderController : BaseController
     // Update is called once per frame
     void Update()
     {
-        if (InputSystem.GetControllerType() == InputSystem.PxrControllerType.PXR_CntOrHand)
+        if (InputSystem.GetControllerType() == InputSystem.ControllerType.HEAD)
         {
             explainText.SetKey("create_ground_draw_no_contorller");
         }

@@ -37,7 +37,7 @@ public class CustomCreateGroundController : BaseController
     // Update is called once per frame
     void Update()
     {
-        if (InputSystem.GetControllerType() == InputSystem.PxrControllerType.PXR_CntOrHand)
+        if (InputSystem.GetControllerType() == InputSystem.ControllerType.HEAD)
         {
             explainText.SetKey("create_ground_tip_no_contorller");
 
@@ -57,8 +57,8 @@ public class CustomCreateGroundController : BaseController
         else
         {
             explainText.SetKey("create_ground_tip2");
-            bool hasLeftController = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.CONTROLLER_LEFT);
-            bool hasRightController = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.CONTROLLER_RIGHT);
+            bool hasLeftController = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.LeftController);
+            bool hasRightController = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.RightController);
             if (!hasLeftController && !hasRightController)
             {
                 return;
@@ -123,7 +123,7 @@ public class CustomCreateGroundController : BaseController
     public void onCustomCreateGround_Fire(MainScript.AimType aimType)
     {
         Debug.Log("onCustomCreateGround_fire:" + aimType);
-        if (InputSystem.GetControllerType() == InputSystem.PxrControllerType.PXR_CntOrHand)
+        if (InputSystem.GetControllerType() == InputSystem.ControllerType.HEAD)
         {
             firePosY = MainScript.Instance.GetHeadPos().y;
         } else

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using PVR.Unity;
+using PVR;
 
 public class InputSystem : MonoBehaviour, IPVRInputEventTarget
 {
@@ -106,8 +107,8 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
     {
         if(PVRSession.instance.ready)
         {
-            bool isLeftConnected = PVRSession.instance.isDeviceConnected(pvrTrackedDeviceType.Controller_Left);
-            bool isRightConnected = PVRSession.instance.isDeviceConnected(pvrTrackedDeviceType.Controller_Right);
+            bool isLeftConnected = PVRSession.instance.isDeviceConnected(pvrTrackedDeviceType.LeftController);
+            bool isRightConnected = PVRSession.instance.isDeviceConnected(pvrTrackedDeviceType.RightController);
             if (!isLeftConnected && !isRightConnected)
             {
                 // This counts consecutive frames with no controller, so the toast below fires only

@@ -1288,7 +1288,7 @@ public class MainScript : MonoBehaviour
 
 
             //it has fired
-            if ((eventType == EventType.Up && eventType2 == EventType.Down) || eventType == EventType.Click)
+            if ((eventType == EventType.Up && (eventType2 == EventType.Down || eventType2 == EventType.Click)) || eventType == EventType.Click)
             {
                 onButtonClicked(hitGameObject);
             }

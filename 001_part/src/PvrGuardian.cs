@@ -36,6 +36,7 @@ public class PvrGuardian
      */
     public enum SizeType
     {
+        Invalid = 0,
         Small = 1,
         Middle = 2,
         Big = 3,
@@ -260,8 +261,8 @@ public class PvrGuardian
             case SizeType.Big:
                 return 1.5f;
             default:
-                // This branch covers any value outside the enum, including 0 from a new instance
-                // or from a parsed cSizeType that matches no member.
+                // This branch covers Invalid (0, a new instance's value) and any parsed cSizeType
+                // that matches no member.
                 return 1.3f;
         }
     }

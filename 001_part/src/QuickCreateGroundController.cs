@@ -32,10 +32,10 @@ public class QuickCreateGroundController : BaseController
     private void Update()
     {
         // 未连接控制器时调整
-        ButtonController.ControllerType controllType = InputSystem.GetControllerType();
+        InputSystem.ControllerType controllType = InputSystem.GetControllerType();
         // With only the headset tracked, the floor is taken from the head height, never rising
         // above the last fire height.
-        if (controllType == ButtonController.ControllerType.HMD_6DOF)
+        if (controllType == InputSystem.ControllerType.HEAD)
         {
             explainText.SetKey("create_ground_tip_no_contorller");
 
@@ -57,8 +57,8 @@ public class QuickCreateGroundController : BaseController
             // 检测每次调整手柄的高度
             explainText.SetKey("create_ground_tip2");
 
-            bool leftConnected = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.Left);
-            bool rightConnected = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.Right);
+            bool leftConnected = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.LeftController);
+            bool rightConnected = PVR.Unity.PVRSession.instance.isDeviceConnected(PVR.pvrTrackedDeviceType.RightController);
             if (!leftConnected && !rightConnected)
             {
                 return;
@@ -124,8 +124,8 @@ public class QuickCreateGroundController : BaseController
     public void onQuickCreateGround_Fire(MainScript.AimType aimType)
     {
         Debug.Log("onQuickCreateGround_Fire:" + aimType);
-        ButtonController.ControllerType controllType = InputSystem.GetControllerType();
-        if (controllType == ButtonController.ControllerType.HMD_6DOF)
+        InputSystem.ControllerType controllType = InputSystem.GetControllerType();
+        if (controllType == InputSystem.ControllerType.HEAD)
         {
             firePosY = MainScript.Instance.GetHeadPos().y;
         }

@@ -234,8 +234,8 @@ public class TobiiManager : MonoBehaviour
         DOTween.logBehaviour = LogBehaviour.Verbose;
         
         instance = this;
-        LanguageManager.GetInstance().GetLanguage();
-        LanguageManager.GetInstance().Pase();
+        LocalizationManager.Instance.getLanguage();
+        LocalizationManager.Instance.LoadLanguage();
     }
     
     private void Update()

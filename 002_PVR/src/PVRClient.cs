@@ -327,6 +327,16 @@ namespace PVR
             return pvr_int.calibrateRoomSpace(hmdh, floorCenter, yaw, boundaryPoints, boundaryPointsCount);
         }
 
+        /// <summary>
+        /// With a null buffer only boundaryPointsCount is set, to the number of points stored; with
+        /// a buffer, up to boundaryPointsCount points are filled in place and the count is set to
+        /// the number written.
+        /// </summary>
+        public pvrResult getRoomSpaceBoundary([In, Out] pvrVector2f[] boundaryPoints, ref uint boundaryPointsCount)
+        {
+            return pvr_int.getRoomSpaceBoundary(hmdh, boundaryPoints, ref boundaryPointsCount);
+        }
+
         public void Dispose()
         {
             Dispose(true);
