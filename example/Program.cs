@@ -19,6 +19,7 @@ namespace Example
             var runner = new Runner(args[0]);
             runner.Run(Console.In);
             Console.WriteLine(runner.Quit ? "[start] the program quit" : "[start] the script ended");
+            Console.WriteLine(runner.State());
             runner.End();
             return 0;
         }

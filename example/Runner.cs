@@ -259,7 +259,7 @@ namespace Example
             sb.Append(" quit=").Append(Quit);
             sb.Append("\nconfigs: ").Append(string.Join(", ", PVRInterface.IntConfigs.OrderBy(kv => kv.Key).Select(kv => kv.Key + "=" + kv.Value)));
             var boundary = PVRInterface.Boundary;
-            if (boundary != null)
+            if (boundary.Length > 0)
             {
                 var c = PVRInterface.LastFloorCenter;
                 sb.Append(string.Format(CultureInfo.InvariantCulture, "\nboundary: centre=({0:0.###},{1:0.###},{2:0.###}) yaw={3:0.###} points=", c.x, c.y, c.z, PVRInterface.LastYaw));
