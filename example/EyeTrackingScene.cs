@@ -25,6 +25,7 @@ namespace Example
             var managerGo = Make.Root("TobiiManager");
             var manager = scene.manager = managerGo.AddComponent<TobiiManager>();
             var canvas = Make.Root("PanelRoot", new Vector3(0, 1.6f, 1.5f));
+            canvas.transform.localScale = new Vector3(0.001f, 0.001f, 0.001f);
             canvas.AddComponent<Canvas>();
             GameObject Panel(string name)
             {
