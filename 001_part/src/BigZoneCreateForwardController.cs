@@ -27,13 +27,13 @@ public class BigZoneCreateForwardController : BaseController
     {
         RectTransform rect = bgImage.GetComponent<RectTransform>();
 		bgSize = rect.sizeDelta;
+        originalNextBtnColor = btnNext.GetComponent<Image>().color;
+        originalTrimBtnColor = btnTrim.GetComponent<Image>().color;
     }
 		
     // Use this for initialization
     void Start()
     {
-        originalNextBtnColor = btnNext.GetComponent<Image>().color;
-        originalTrimBtnColor = btnTrim.GetComponent<Image>().color;
     }
 		
     // Update is called once per frame

@@ -55,12 +55,12 @@ public class BigZoneVertexDrawController : BaseController
     {
         RectTransform rectTransform = bgImage.GetComponent<RectTransform>();
         bgSize = rectTransform.sizeDelta;
+        originalNextBtnColor = btnNext.GetComponent<Image>().color;
+        originalRedrawBtnColor = btnRedraw.GetComponent<Image>().color;
     }
 
     void Start()
     {
-        originalNextBtnColor = btnNext.GetComponent<Image>().color;
-        originalRedrawBtnColor = btnRedraw.GetComponent<Image>().color;
     }
 
     // Update is called once per frame
