@@ -258,17 +258,9 @@ namespace Example
             }
             sb.Append(" quit=").Append(Quit);
             sb.Append("\nconfigs: ").Append(string.Join(", ", PVRInterface.IntConfigs.OrderBy(kv => kv.Key).Select(kv => kv.Key + "=" + kv.Value)));
-            var boundary = PVRInterface.Boundary;
-            if (boundary.Length > 0)
-            {
-                var c = PVRInterface.LastFloorCenter;
-                sb.Append(string.Format(CultureInfo.InvariantCulture, "\nboundary: centre=({0:0.###},{1:0.###},{2:0.###}) yaw={3:0.###} points=", c.x, c.y, c.z, PVRInterface.LastYaw));
-                sb.Append(string.Join(" ", boundary.Select(p => string.Format(CultureInfo.InvariantCulture, "({0:0.###},{1:0.###})", p.x, p.y))));
-            }
-            else
-            {
-                sb.Append("\nboundary: none");
-            }
+            var c = PVRInterface.LastFloorCenter;
+            sb.Append(string.Format(CultureInfo.InvariantCulture, "\nboundary: centre=({0:0.###},{1:0.###},{2:0.###}) yaw={3:0.###} points=", c.x, c.y, c.z, PVRInterface.LastYaw));
+            sb.Append(string.Join(" ", PVRInterface.Boundary.Select(p => string.Format(CultureInfo.InvariantCulture, "({0:0.###},{1:0.###})", p.x, p.y))));
             if (ipdService != null)
             {
                 sb.Append(string.Format(CultureInfo.InvariantCulture, "\nipd service: {0:0.#}", ipdService.Ipd));

@@ -189,7 +189,7 @@ namespace Tests
                 "aim right Button_BigZoneCreateForward_Back", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 3"));
             Assert.Contains("screen=Canvas_big_zone_create_forward", output);
             Assert.Contains("[start] the program quit", output);
-            Assert.Contains("boundary: none", output);
+            Assert.Contains("slam_tracking_mode=1\n", output.Replace("\r", ""));
         }
 
         // Forward-only with the stored boundary in the runtime, the head tracked from the first frame.

@@ -28,15 +28,10 @@ namespace UnityEngine
     {
         HashSet<string> m_keywords = new HashSet<string>();
         Dictionary<string, Color> m_colors = new Dictionary<string, Color>();
-        public Material() { }
         public Material(Shader shader) { this.shader = shader; }
         public Shader shader { get; set; }
-        public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-        public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
-        public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
         public void SetColor(string property, Color value) => m_colors[property] = value;
-        public Color GetColor(string property) => m_colors.TryGetValue(property, out var c) ? c : Color.white;
     }
 
     public class Mesh : Object
@@ -50,14 +45,11 @@ namespace UnityEngine
     {
         Mesh m_mesh;
         public Mesh mesh { get => m_mesh ?? (m_mesh = new Mesh()); set => m_mesh = value; }
-        public Mesh sharedMesh { get => m_mesh; set => m_mesh = value; }
     }
 
     public class Renderer : Component
     {
-        public bool enabled { get; set; } = true;
         public Material material { get; set; }
-        public Material sharedMaterial { get => material; set => material = value; }
     }
 
     public class MeshRenderer : Renderer { }
@@ -65,7 +57,6 @@ namespace UnityEngine
     public class LineRenderer : Renderer
     {
         Vector3[] m_positions = new Vector3[0];
-        public bool useWorldSpace { get; set; } = true;
         public int positionCount
         {
             get => m_positions.Length;
@@ -75,12 +66,6 @@ namespace UnityEngine
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, m_positions, Math.Min(positions.Length, m_positions.Length));
         public void SetPosition(int index, Vector3 position) => m_positions[index] = position;
         public Vector3 GetPosition(int index) => m_positions[index];
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, m_positions.Length);
-            Array.Copy(m_positions, positions, n);
-            return n;
-        }
     }
 
     public class Canvas : Behaviour { }
@@ -101,7 +86,6 @@ namespace UnityEngine.UI
     public class Text : Graphic
     {
         public string text { get; set; } = "";
-        public int fontSize { get; set; } = 14;
     }
 
     public struct SpriteState
@@ -109,7 +93,6 @@ namespace UnityEngine.UI
         public Sprite highlightedSprite { get; set; }
         public Sprite pressedSprite { get; set; }
         public Sprite selectedSprite { get; set; }
-        public Sprite disabledSprite { get; set; }
     }
 
     public class Selectable : MonoBehaviour
@@ -135,7 +118,6 @@ namespace UnityEngine.UI
             get => m_isOn;
             set { if (m_isOn == value) return; m_isOn = value; onValueChanged.Invoke(value); }
         }
-        public void SetIsOnWithoutNotify(bool value) => m_isOn = value;
     }
 }
 
@@ -146,9 +128,6 @@ namespace UnityEngine.Video
     public class VideoPlayer : Behaviour
     {
         public VideoClip clip { get; set; }
-        public bool isPlaying { get; private set; }
-        public void Play() => isPlaying = true;
-        public void Stop() => isPlaying = false;
     }
 }
 
@@ -163,8 +142,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> m_calls = new List<UnityAction>();
         public void AddListener(UnityAction call) => m_calls.Add(call);
-        public void RemoveListener(UnityAction call) => m_calls.Remove(call);
-        public void RemoveAllListeners() => m_calls.Clear();
         public void Invoke() { foreach (var c in m_calls.ToArray()) c(); }
     }
 
@@ -172,8 +149,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> m_calls = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => m_calls.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => m_calls.Remove(call);
-        public void RemoveAllListeners() => m_calls.Clear();
         public void Invoke(T0 arg0) { foreach (var c in m_calls.ToArray()) c(arg0); }
     }
 }
@@ -192,15 +167,8 @@ namespace UnityEngine.SceneManagement
 
 namespace UnityEngine.Assertions
 {
-    /// <summary>Failed assertions are logged (the engine's default), not thrown.</summary>
-    public static class Assert
-    {
-        public static void IsTrue(bool condition, string message = null) { if (!condition) Debug.LogError("Assertion failed. " + message); }
-        public static void IsNotNull(object value, string message = null)
-        {
-            if (value == null || (value is Object o && o == null)) Debug.LogError("Assertion failed. Value was Null. " + message);
-        }
-    }
+    // The project imports this namespace but calls nothing in it.
+    public static class Assert { }
 }
 
 namespace UnityEngine.InputSystem.Controls

@@ -24,8 +24,6 @@ namespace UnityEngine
         public static string PersistentDataPath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
         public static string StreamingAssetsPath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
 
-        /// <summary>All live scene objects (inactive ones too), in creation order.</summary>
-        public static IReadOnlyList<GameObject> Objects => objects.ToList();
         /// <summary>First live scene object with that name (inactive ones too), or null.</summary>
         public static GameObject Find(string name) => objects.FirstOrDefault(g => g.name == name);
 
@@ -61,7 +59,7 @@ namespace UnityEngine
                 foreach (var o in list) DestroyNow(o);
             }
             keysThisFrame.Clear();
-            mouseDownThisFrame = mouseUpThisFrame = false;
+            mouseUpThisFrame = false;
             frame++;
             time = frame / 60.0;
         }
@@ -88,7 +86,7 @@ namespace UnityEngine
             pendingKeys.Clear();
             keysThisFrame.Clear();
             pendingMouse = null;
-            mouseHeld = mouseDownThisFrame = mouseUpThisFrame = false;
+            mouseHeld = mouseUpThisFrame = false;
             mousePosition = Vector3.zero;
         }
 
@@ -377,7 +375,7 @@ namespace UnityEngine
                 Debug.LogError("Coroutine couldn't be started because the the game object '" + mb.name + "' is inactive!");
                 return null;
             }
-            var co = new Coroutine { owner = mb, root = routine };
+            var co = new Coroutine { owner = mb };
             co.stack.Push(routine);
             coroutines.Add(co);
             Step(co);
@@ -411,10 +409,6 @@ namespace UnityEngine
 
         static void Finish(Coroutine co) { co.done = true; coroutines.Remove(co); }
         internal static void StopCoroutine(Coroutine co) { if (co != null) Finish(co); }
-        internal static void StopCoroutine(MonoBehaviour mb, IEnumerator routine)
-        {
-            foreach (var co in coroutines.Where(c => c.owner == mb && c.root == routine).ToList()) Finish(co);
-        }
         internal static void StopCoroutines(MonoBehaviour mb)
         {
             foreach (var co in coroutines.Where(c => ReferenceEquals(c.owner, mb)).ToList()) Finish(co);
@@ -424,7 +418,7 @@ namespace UnityEngine
         static readonly HashSet<string> pendingKeys = new HashSet<string>();
         static readonly HashSet<string> keysThisFrame = new HashSet<string>();
         static bool? pendingMouse;
-        internal static bool mouseHeld, mouseDownThisFrame, mouseUpThisFrame;
+        internal static bool mouseHeld, mouseUpThisFrame;
         internal static Vector3 mousePosition;
 
         internal static bool KeyPressedThisFrame(string key) => keysThisFrame.Contains(key);
@@ -434,7 +428,7 @@ namespace UnityEngine
             keysThisFrame.Clear();
             keysThisFrame.UnionWith(pendingKeys);
             pendingKeys.Clear();
-            if (pendingMouse == true) { mouseDownThisFrame = !mouseHeld; mouseHeld = true; }
+            if (pendingMouse == true) { mouseHeld = true; }
             else if (pendingMouse == false) { mouseHeld = false; mouseUpThisFrame = true; }
             pendingMouse = null;
         }
@@ -521,19 +515,14 @@ namespace UnityEngine
     public static class Time
     {
         public static float deltaTime => 1f / 60f;
-        public static float unscaledDeltaTime => 1f / 60f;
-        public static float time => (float)Engine.time;
         public static float realtimeSinceStartup => (float)Engine.time;
-        public static int frameCount => Engine.frame;
     }
 
     public static class Application
     {
         /// <summary>Only sets Engine.QuitRequested; the running method goes on and the start ends the loop after the frame.</summary>
         public static void Quit() => Engine.QuitRequested = true;
-        public static void Quit(int exitCode) => Engine.QuitRequested = true;
         public static bool runInBackground { get; set; }
-        public static bool isPlaying => true;
         public static string persistentDataPath => Engine.PersistentDataPath;
         public static string streamingAssetsPath => Engine.StreamingAssetsPath;
     }
@@ -552,20 +541,15 @@ namespace UnityEngine
             lock (gate) { Console.WriteLine(message?.ToString() ?? "Null"); Console.Out.Flush(); }
         }
         public static void Log(object message) => Write(message);
-        public static void Log(object message, Object context) => Write(message);
-        public static void LogWarning(object message) => Write(message);
         public static void LogError(object message) => Write(message);
-        public static void LogError(object message, Object context) => Write(message);
         public static void LogException(Exception exception) => Write(exception);
     }
 
     public class TextAsset : Object
     {
         readonly string m_text;
-        public TextAsset() : this("") { }
         public TextAsset(string text) { m_text = text ?? ""; }
         public string text => m_text;
-        public byte[] bytes => System.Text.Encoding.UTF8.GetBytes(m_text);
         public override string ToString() => m_text;
     }
 
@@ -574,7 +558,6 @@ namespace UnityEngine
         /// <summary>A file under Engine.ResourcesRoot, path without extension (either slash); text files load as TextAsset, others as a blank prefab.</summary>
         public static T Load<T>(string path) where T : Object => Engine.LoadResource(path, typeof(T)) as T;
         public static Object Load(string path) => Engine.LoadResource(path, typeof(Object));
-        public static Object Load(string path, Type systemTypeInstance) => Engine.LoadResource(path, systemTypeInstance);
     }
 
     /// <summary>Public (and [SerializeField]) fields only, handed on to Newtonsoft.Json.</summary>
@@ -600,8 +583,6 @@ namespace UnityEngine
         static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new FieldsOnly() };
 
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
-        public static object FromJson(string json, Type type) => JsonConvert.DeserializeObject(json, type, settings);
-        public static void FromJsonOverwrite(string json, object objectToOverwrite) => JsonConvert.PopulateObject(json, objectToOverwrite, settings);
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) =>
             obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
@@ -611,7 +592,6 @@ namespace UnityEngine
     {
         public static Vector3 mousePosition => Engine.mousePosition;
         public static bool GetMouseButton(int button) => button == 0 && Engine.mouseHeld;
-        public static bool GetMouseButtonDown(int button) => button == 0 && Engine.mouseDownThisFrame;
         public static bool GetMouseButtonUp(int button) => button == 0 && Engine.mouseUpThisFrame;
     }
 
@@ -620,14 +600,11 @@ namespace UnityEngine
         public Collider collider { get; internal set; }
         public Vector3 point { get; internal set; }
         public float distance { get; internal set; }
-        public Transform transform => collider?.transform;
     }
 
     public static class Physics
     {
         public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity) =>
             Engine.Raycast(ray, out hitInfo, maxDistance);
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity) =>
-            Engine.Raycast(new Ray(origin, direction), out hitInfo, maxDistance);
     }
 }

@@ -139,15 +139,6 @@ namespace Tobii.StreamEngine
             }
         }
 
-        /// <summary>Pulls every device out; open devices then fail to process or reconnect.</summary>
-        public static void Unplug()
-        {
-            lock (_lock)
-            {
-                _pluggedUrls.Clear();
-            }
-        }
-
         /// <summary>Back to the first state: nothing plugged in, no api or device open.</summary>
         public static void Reset()
         {
