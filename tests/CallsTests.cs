@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Microsoft.Win32;
 using PVR;
 using UnityEngine;
 using Xunit;
@@ -100,35 +99,24 @@ namespace Tests
         {
             const string json = "{\"list\":[{\"id\":\"title\",\"zh\":\"标题\",\"en\":\"Title\",\"ja\":\"タイトル\"}]}";
             var manager = LocalizationManager.Instance;
-            bool existed = Registry.CurrentUser.OpenSubKey(@"Software\Belmetro") != null;
-            var key = Registry.CurrentUser.CreateSubKey(@"Software\Belmetro");
-            object old = key.GetValue("Language");
             int calls = 0;
             Action callback = () => calls++;
-            manager.Register(callback);
-            try
+            using (var language = new LanguageSetting())
             {
-                key.SetValue("Language", 2);
-                manager.Init(json);
-                manager.LoadLanguage();
-                Assert.Equal(1, calls);
-                Assert.Equal("タイトル", manager.GetLocalizationData("title"));
-                Assert.Throws<Exception>(() => manager.GetLocalizationData("subtitle"));
-                Assert.Throws<Exception>(() => manager.Init(json.Replace("]}", "," + json.Substring(9))));
-            }
-            finally
-            {
-                manager.Unregister(callback);
-                key.SetValue("Language", old ?? 1);
-                manager.LoadLanguage();
-                if (old == null)
+                manager.Register(callback);
+                try
                 {
-                    key.DeleteValue("Language");
+                    language.Set(2);
+                    manager.Init(json);
+                    manager.LoadLanguage();
+                    Assert.Equal(1, calls);
+                    Assert.Equal("タイトル", manager.GetLocalizationData("title"));
+                    Assert.Throws<Exception>(() => manager.GetLocalizationData("subtitle"));
+                    Assert.Throws<Exception>(() => manager.Init(json.Replace("]}", "," + json.Substring(9))));
                 }
-                key.Close();
-                if (!existed)
+                finally
                 {
-                    Registry.CurrentUser.DeleteSubKey(@"Software\Belmetro");
+                    manager.Unregister(callback);
                 }
             }
         }

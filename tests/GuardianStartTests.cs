@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Microsoft.Win32;
 using PVR;
 using UnityEngine;
 using UnityEngine.UI;
@@ -43,15 +42,9 @@ namespace Tests
         [Fact]
         public void StartWaitsForHeadTrackingInTheRegistryLanguageThenTurnsRuntimeBoundaryOffAndOpensCreateGround()
         {
-            bool existed;
-            using (var old = Registry.CurrentUser.OpenSubKey(@"Software\Belmetro"))
+            using (var language = new LanguageSetting())
             {
-                existed = old != null;
-            }
-            var key = Registry.CurrentUser.CreateSubKey(@"Software\Belmetro");
-            try
-            {
-                key.SetValue("Language", 2);
+                language.Set(2);
                 Start("guardian");
                 Lines("config slam_tracking_mode 1", "frames 5");
                 Assert.Equal("none", Screen);
@@ -63,18 +56,6 @@ namespace Tests
                 Assert.Equal(CreateGround, Screen);
                 Assert.Equal(1, PVRInterface.IntConfigs["disable_room_boundary"]);
                 Assert.Equal(1, PVRInterface.IntConfigs["disable_recenter"]);
-            }
-            finally
-            {
-                // Back to English for the tests after this one, then the registry as it was.
-                key.SetValue("Language", 1);
-                LocalizationManager.Instance.LoadLanguage();
-                key.DeleteValue("Language", false);
-                key.Dispose();
-                if (!existed)
-                {
-                    Registry.CurrentUser.DeleteSubKey(@"Software\Belmetro", false);
-                }
             }
         }
 

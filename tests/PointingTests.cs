@@ -1,4 +1,3 @@
-using Microsoft.Win32;
 using PVR;
 using PVR.Unity;
 using UnityEngine;
@@ -168,19 +167,14 @@ namespace Tests
         {
             Guardian();
             var input = runner.guardian.input;
-            bool existed;
-            using (var old = Registry.CurrentUser.OpenSubKey(@"Software\Belmetro"))
+            using (var language = new LanguageSetting())
             {
-                existed = old != null;
-            }
-            var key = Registry.CurrentUser.CreateSubKey(@"Software\Belmetro");
-            void Language(int value)
-            {
-                key.SetValue("Language", value);
-                LocalizationManager.Instance.LoadLanguage();
-            }
-            try
-            {
+                void Language(int value)
+                {
+                    language.Set(value);
+                    LocalizationManager.Instance.LoadLanguage();
+                }
+
                 Language(0);
                 Lines("pause", "resume");
                 Assert.Same(input.spriteControllerImageLeftZh, SpriteOf("ControllerImageLeft"));
@@ -194,16 +188,6 @@ namespace Tests
                 Language(2);
                 Lines("pause", "resume");
                 Assert.Same(input.spriteControllerImageRightZh, SpriteOf("ControllerImageRight"));
-            }
-            finally
-            {
-                Language(1);
-                key.DeleteValue("Language", false);
-                key.Dispose();
-                if (!existed)
-                {
-                    Registry.CurrentUser.DeleteSubKey(@"Software\Belmetro", false);
-                }
             }
         }
 

@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using Example;
+using Microsoft.Win32;
 using PVR;
 using UnityEngine;
 using Xunit;
@@ -65,6 +66,52 @@ namespace Tests
         protected static void AimAt(Vector3 point, string hand = "right")
         {
             Runner.Aim(hand == "left" ? pvrTrackedDeviceType.LeftController : pvrTrackedDeviceType.RightController, point);
+        }
+
+        /// <summary>
+        /// The program's language setting, HKCU\Software\Belmetro Language (Mono keeps a registry).
+        /// Dispose reloads the texts in English for the tests after, then puts the setting back as it was.
+        /// </summary>
+        protected sealed class LanguageSetting : IDisposable
+        {
+            private const string KeyPath = @"Software\Belmetro";
+            private readonly bool existed;
+            private readonly object old;
+            private readonly RegistryKey key;
+
+            public LanguageSetting()
+            {
+                using (var found = Registry.CurrentUser.OpenSubKey(KeyPath))
+                {
+                    existed = found != null;
+                }
+                key = Registry.CurrentUser.CreateSubKey(KeyPath);
+                old = key.GetValue("Language");
+            }
+
+            public void Set(int language)
+            {
+                key.SetValue("Language", language);
+            }
+
+            public void Dispose()
+            {
+                Set(1);
+                LocalizationManager.Instance.LoadLanguage();
+                if (old != null)
+                {
+                    key.SetValue("Language", old);
+                }
+                else
+                {
+                    key.DeleteValue("Language", false);
+                }
+                key.Dispose();
+                if (!existed)
+                {
+                    Registry.CurrentUser.DeleteSubKey(KeyPath, false);
+                }
+            }
         }
 
         /// <summary>Runs the start as a user does, with a script on standard input; returns its output.</summary>
