@@ -41,9 +41,10 @@ namespace PVR.Unity
                 return;
             }
 
-            client.getTrackedDevicePoseState(pvrTrackedDeviceType.HMD, client.getTimeSeconds(), ref headPoseState);
-            client.getTrackedDevicePoseState(pvrTrackedDeviceType.LeftController, client.getTimeSeconds(), ref handsPoseState[0]);
-            client.getTrackedDevicePoseState(pvrTrackedDeviceType.RightController, client.getTimeSeconds(), ref handsPoseState[1]);
+            double now = client.getTimeSeconds();
+            client.getTrackedDevicePoseState(pvrTrackedDeviceType.HMD, now, ref headPoseState);
+            client.getTrackedDevicePoseState(pvrTrackedDeviceType.LeftController, now, ref handsPoseState[0]);
+            client.getTrackedDevicePoseState(pvrTrackedDeviceType.RightController, now, ref handsPoseState[1]);
             client.getConnectedDevices(ref connectedDevices);
 
             applyPose(head, headPoseState);
