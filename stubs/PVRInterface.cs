@@ -114,29 +114,25 @@ namespace PVR
 
         public pvrResult triggerHapticPulse(IntPtr hmdh, pvrTrackedDeviceType device, float amplitude, float durationSeconds, float frequency) { return pvrResult.pvr_success; }
 
-        public float getFloatConfig(IntPtr hmdh, string key, float def_val)
+        private static T Get<T>(Dictionary<string, T> configs, string key, T def_val)
         {
-            float val;
-            return FloatConfigs.TryGetValue(key, out val) ? val : def_val;
+            T val;
+            return configs.TryGetValue(key, out val) ? val : def_val;
         }
 
-        public pvrResult setFloatConfig(IntPtr hmdh, string key, float val)
+        private static pvrResult Set<T>(Dictionary<string, T> configs, string key, T val)
         {
-            FloatConfigs[key] = val;
+            configs[key] = val;
             return pvrResult.pvr_success;
         }
 
-        public int getIntConfig(IntPtr hmdh, string key, int def_val)
-        {
-            int val;
-            return IntConfigs.TryGetValue(key, out val) ? val : def_val;
-        }
+        public float getFloatConfig(IntPtr hmdh, string key, float def_val) { return Get(FloatConfigs, key, def_val); }
 
-        public pvrResult setIntConfig(IntPtr hmdh, string key, int val)
-        {
-            IntConfigs[key] = val;
-            return pvrResult.pvr_success;
-        }
+        public pvrResult setFloatConfig(IntPtr hmdh, string key, float val) { return Set(FloatConfigs, key, val); }
+
+        public int getIntConfig(IntPtr hmdh, string key, int def_val) { return Get(IntConfigs, key, def_val); }
+
+        public pvrResult setIntConfig(IntPtr hmdh, string key, int val) { return Set(IntConfigs, key, val); }
 
         /// <summary>
         /// Returns the size the value needs, terminating 0 included (1 when unset). With a buffer,
@@ -144,8 +140,7 @@ namespace PVR
         /// </summary>
         public int getStringConfig(IntPtr hmdh, string key, byte[] buf, int size)
         {
-            string val;
-            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(StringConfigs.TryGetValue(key, out val) ? val : "");
+            byte[] bytes = System.Text.Encoding.ASCII.GetBytes(Get(StringConfigs, key, ""));
             if (buf != null && size > 0)
             {
                 int n = Math.Min(bytes.Length, size - 1);
@@ -155,11 +150,7 @@ namespace PVR
             return bytes.Length + 1;
         }
 
-        public pvrResult setStringConfig(IntPtr hmdh, string key, string val)
-        {
-            StringConfigs[key] = val;
-            return pvrResult.pvr_success;
-        }
+        public pvrResult setStringConfig(IntPtr hmdh, string key, string val) { return Set(StringConfigs, key, val); }
 
         public double getPredictedDisplayTime(IntPtr hmdh, long frameIndex) { return 0; }
         public pvrResult getFovTextureSize(IntPtr hmdh, pvrEyeType eye, pvrFovPort fov, float pixelsPerDisplayPixel, ref pvrSizei outSize) { return pvrResult.pvr_success; }
@@ -175,29 +166,13 @@ namespace PVR
         public pvrResult getTrackerDesc(IntPtr hmdh, uint idx, ref pvrTrackerDesc desc) { return pvrResult.pvr_success; }
         public pvrResult getTrackerPose(IntPtr hmdh, uint idx, ref pvrTrackerPose pose) { return pvrResult.pvr_success; }
 
-        public pvrVector3f getVector3fConfig(IntPtr hmdh, string key, pvrVector3f def_val)
-        {
-            pvrVector3f val;
-            return Vector3fConfigs.TryGetValue(key, out val) ? val : def_val;
-        }
+        public pvrVector3f getVector3fConfig(IntPtr hmdh, string key, pvrVector3f def_val) { return Get(Vector3fConfigs, key, def_val); }
 
-        public pvrResult setVector3fConfig(IntPtr hmdh, string key, pvrVector3f val)
-        {
-            Vector3fConfigs[key] = val;
-            return pvrResult.pvr_success;
-        }
+        public pvrResult setVector3fConfig(IntPtr hmdh, string key, pvrVector3f val) { return Set(Vector3fConfigs, key, val); }
 
-        public pvrQuatf getQuatfConfig(IntPtr hmdh, string key, pvrQuatf def_val)
-        {
-            pvrQuatf val;
-            return QuatfConfigs.TryGetValue(key, out val) ? val : def_val;
-        }
+        public pvrQuatf getQuatfConfig(IntPtr hmdh, string key, pvrQuatf def_val) { return Get(QuatfConfigs, key, def_val); }
 
-        public pvrResult setQuatfConfig(IntPtr hmdh, string key, pvrQuatf val)
-        {
-            QuatfConfigs[key] = val;
-            return pvrResult.pvr_success;
-        }
+        public pvrResult setQuatfConfig(IntPtr hmdh, string key, pvrQuatf val) { return Set(QuatfConfigs, key, val); }
 
         /// <summary>
         /// The wrapper declares a quaternion result for this call; a long does not fit one, so the
@@ -208,11 +183,7 @@ namespace PVR
             return default(pvrQuatf);
         }
 
-        public pvrResult setInt64Config(IntPtr hmdh, string key, long val)
-        {
-            Int64Configs[key] = val;
-            return pvrResult.pvr_success;
-        }
+        public pvrResult setInt64Config(IntPtr hmdh, string key, long val) { return Set(Int64Configs, key, val); }
 
         public pvrResult getConnectedDevices(IntPtr hmdh, ref uint pDevices)
         {
