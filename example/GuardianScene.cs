@@ -50,7 +50,8 @@ namespace Example
 
             var safeAreaGrid = Root("SafeAreaGrid");
             var safeAreaFloor = Root("SafeAreaFloor");
-            // Vertices sit on the visible floor, at local height 0 under it.
+            // Vertices and the forward crosses sit on the visible floor, at local height 0 under it;
+            // the crosses start hidden.
             var vertexParent = Make.Child("VertexParent", safeAreaFloor);
             var scanningParent = Root("ScanningParent");
 
@@ -60,8 +61,8 @@ namespace Example
             var squarePrefab = Engine.CreatePrefab("ScanTile");
             squarePrefab.AddComponent<ScanningMode>();
 
-            var crossFollow = Cross(Root("ForwardCross_Follow"), false);
-            var crossStationary = Cross(Root("ForwardCross_Stationary"), true);
+            var crossFollow = Cross(Make.Child("ForwardCross_Follow", safeAreaFloor, default(Vector3), false), false);
+            var crossStationary = Cross(Make.Child("ForwardCross_Stationary", safeAreaFloor, default(Vector3), false), true);
 
             var canvasRoot = Root("CanvasRoot");
             var toastGo = Make.Rect("Toast", canvasRoot, new Vector3(0, -0.35f, 1.4f), 600, 80);
@@ -187,13 +188,16 @@ namespace Example
 
             c = Make.Canvas("Canvas_quick_mode", canvasRoot);
             var quick = c.AddComponent<QuickModelController>();
-            quick.posToggleStand = Make.Toggle("Quick_Stand", c, -300, 250);
+            // Two toggle groups: one posture and one size are on at a time.
+            var postures = Make.Child("Postures", c).AddComponent<ToggleGroup>();
+            var sizes = Make.Child("Sizes", c).AddComponent<ToggleGroup>();
+            quick.posToggleStand = Make.Toggle("Quick_Stand", c, -300, 250, postures);
             quick.posBackgroundStand = quick.posToggleStand.GetComponent<Image>();
-            quick.posToggleSit = Make.Toggle("Quick_Sit", c, 300, 250);
+            quick.posToggleSit = Make.Toggle("Quick_Sit", c, 300, 250, postures);
             quick.posBackgroundSit = quick.posToggleSit.GetComponent<Image>();
-            quick.sizeToggleSmall = Make.Toggle("Quick_Small", c, -400, 50);
-            quick.sizeToggleMiddle = Make.Toggle("Quick_Middle", c, 0, 50);
-            quick.sizeToggleBig = Make.Toggle("Quick_Big", c, 400, 50);
+            quick.sizeToggleSmall = Make.Toggle("Quick_Small", c, -400, 50, sizes);
+            quick.sizeToggleMiddle = Make.Toggle("Quick_Middle", c, 0, 50, sizes);
+            quick.sizeToggleBig = Make.Toggle("Quick_Big", c, 400, 50, sizes);
             Make.Button("QuickMode_Back", c, -400, -350, quick.onQuickMode_BackClicked);
             Make.Button("QuickMode_AdjustHeight", c, 0, -350, quick.onQuickMode_AdjustHeight);
             Make.Button("QuickMode_Start", c, 400, -350, quick.onQuickMode_StartClicked);
@@ -286,10 +290,10 @@ namespace Example
             var editorCamera = scene.editorCamera = Root("EditorCamera", new Vector3(0, 1.6f, 0));
             editorCamera.AddComponent<EditTestScript>();
 
-            // Authored state: markers and crosses start hidden.
+            // Authored state: markers start hidden.
             foreach (var go in roots)
             {
-                bool hidden = go == crossFollow || go == crossStationary || go == drawPointHead || go == drawPointLeft || go == drawPointRight;
+                bool hidden = go == drawPointHead || go == drawPointLeft || go == drawPointRight;
                 go.SetActive(!hidden);
             }
             return scene;

@@ -92,13 +92,14 @@ namespace Example
             return go;
         }
 
-        public static Toggle Toggle(string name, GameObject parent, float x, float y)
+        public static Toggle Toggle(string name, GameObject parent, float x, float y, ToggleGroup group)
         {
             var go = Image("Button_" + name, parent, new Vector3(x, y, -5), 240, 80);
             go.tag = HoverTag;
             var toggle = go.AddComponent<Toggle>();
             toggle.spriteState = new SpriteState { highlightedSprite = Sprite(name + "_hover"), pressedSprite = Sprite(name + "_press") };
             go.AddComponent<ToggleScript>();
+            toggle.group = group;
             return toggle;
         }
 

@@ -135,6 +135,11 @@ namespace Example
                 case "resume":
                     Engine.Pause(false);
                     break;
+                case "boundary":
+                    // The runtime's stored room boundary, points X,Y as state prints them.
+                    PVRInterface.SetBoundary(words.Skip(1).Select(w => w.Trim('(', ')').Split(','))
+                        .Select(xy => new pvrVector2f { x = float.Parse(xy[0], CultureInfo.InvariantCulture), y = float.Parse(xy[1], CultureInfo.InvariantCulture) }).ToArray());
+                    break;
                 case "eyetracker":
                     Tobii.StreamEngine.Interop.PlugIn("tobii-stand-in://eyetracker");
                     break;
@@ -214,7 +219,11 @@ namespace Example
 
         public string Show(string name)
         {
-            var go = Find(name);
+            var go = Engine.Find(name);
+            if (go == null)
+            {
+                return name + ": none";
+            }
             var sb = new StringBuilder();
             sb.Append(name).Append(" active=").Append(go.activeInHierarchy);
             sb.Append(" position=").Append(V(go.transform.position));
@@ -258,6 +267,7 @@ namespace Example
             }
             sb.Append(" quit=").Append(Quit);
             sb.Append("\nconfigs: ").Append(string.Join(", ", PVRInterface.IntConfigs.OrderBy(kv => kv.Key).Select(kv => kv.Key + "=" + kv.Value)));
+            sb.Append("\nfloat configs: ").Append(string.Join(", ", PVRInterface.FloatConfigs.OrderBy(kv => kv.Key).Select(kv => kv.Key + "=" + kv.Value.ToString(CultureInfo.InvariantCulture))));
             var c = PVRInterface.LastFloorCenter;
             sb.Append(string.Format(CultureInfo.InvariantCulture, "\nboundary: centre=({0:0.###},{1:0.###},{2:0.###}) yaw={3:0.###} points=", c.x, c.y, c.z, PVRInterface.LastYaw));
             sb.Append(string.Join(" ", PVRInterface.Boundary.Select(p => string.Format(CultureInfo.InvariantCulture, "({0:0.###},{1:0.###})", p.x, p.y))));

@@ -54,6 +54,12 @@ namespace PVR
             DestroyedSessions = 0;
         }
 
+        /// <summary>Stores a room boundary, as a calibration before this run left it.</summary>
+        public static void SetBoundary(pvrVector2f[] points)
+        {
+            boundary = (pvrVector2f[])points.Clone();
+        }
+
         public static void SetPose(pvrTrackedDeviceType device, pvrPosef pose, uint statusFlags)
         {
             poses[device] = new pvrPoseStatef { ThePose = pose, StatusFlags = statusFlags };

@@ -88,6 +88,8 @@ namespace Tests
         {
             Guardian();
             ToVertexDraw("head 0 1.6 0");
+            // From the middle, each corner is within the 5 m a vertex may be drawn at.
+            Lines("hand right 3 1.2 0.5 0 0");
             DrawOutline(-1, -1, 7, -1, 7, 2, -1, 2);
             Assert.Equal("Canvas_big_zone_spatial_scanning", Screen);
             Click("Button_BigZoneSpatialScanning_Start");
@@ -182,43 +184,35 @@ namespace Tests
         }
 
         [Fact]
-        public void ResetForwardFlagOpensCreateForwardAndBackQuits()
+        public void ResetForwardFromAScriptDrawsTheBoundaryLineAndNextSendsItBackWithTheNewYaw()
         {
             string output = RunStart("guardian -ResetFroward", string.Join("\n",
-                "config slam_tracking_mode 1", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 5", "state",
-                "aim right Button_BigZoneCreateForward_Back", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 3"));
-            Assert.Contains("screen=Canvas_big_zone_create_forward", output);
-            Assert.Contains("[start] the program quit", output);
-            Assert.Contains("slam_tracking_mode=1\n", output.Replace("\r", ""));
+                "boundary -1,-1 2,-1 2,1.5 -1,1.5", "config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0",
+                "frames 5", "show ForwardBoundaryLine", "head 0.5 1.6 -0.8 30", "frames 2",
+                "aim right Canvas_big_zone_create_forward", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 2",
+                "aim right Button_BigZoneCreateForward_Next", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 2"));
+            Assert.Contains("line=[(-1,-1.5,1) (2,-1.5,1) (2,-1.5,-1.5) (-1,-1.5,-1.5) (-1,-1.5,1)]", output);
+            Assert.Contains("[start] the program quit\nscreen=Canvas_big_zone_create_forward", output.Replace("\r", ""));
+            Assert.Contains("centre=(0.5,-1.5,0.8) yaw=5.76 points=(-1,-1) (2,-1) (2,1.5) (-1,1.5)", output);
         }
 
         // Forward-only with the stored boundary in the runtime, the head tracked from the first frame.
         private void ForwardOnly()
         {
             Start("guardian");
-            PVR.Unity.PVRSession.instance.client.calibrateRoomSpace(new pvrVector3f(), 0, Stored, (uint)Stored.Length);
             // Stands for the -ResetFroward command-line flag, which MainScript reads from Environment.GetCommandLineArgs.
             typeof(MainScript).GetField("onlyResetForward", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Main, true);
-            Lines("config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 5");
+            Lines("boundary -1,-1 2,-1 2,1.5 -1,1.5", "config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 5");
         }
 
         [Fact]
-        public void ForwardOnlyDrawsStoredBoundaryAndNextSendsItWithNewForward()
+        public void ForwardOnlyBackQuitsWithoutSending()
         {
             ForwardOnly();
             Assert.Equal("Canvas_big_zone_create_forward", Screen);
-            var line = Find("ForwardBoundaryLine").GetComponent<LineRenderer>();
-            Assert.Equal(5, line.positionCount);
-            for (int i = 0; i < 5; i++)
-            {
-                Assert.Equal(new Vector3(Stored[i % 4].x, -1.5f, -Stored[i % 4].y), line.GetPosition(i));
-            }
-            Lines("head 0.5 1.6 -0.8 30", "frames 2");
-            Click("Canvas_big_zone_create_forward");
-            Click("Button_BigZoneCreateForward_Next");
+            Click("Button_BigZoneCreateForward_Back");
             Assert.True(runner.Quit);
-            AssertSent(0.5f, -1.5f, 0.8f, 330);
-            AssertBoundary(Stored);
+            Assert.Equal(1, PVRInterface.IntConfigs["slam_tracking_mode"]);
         }
 
         [Fact]

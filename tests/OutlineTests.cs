@@ -122,6 +122,17 @@ namespace Tests
         }
 
         [Fact]
+        public void VertexIsTakenOnlyWithinFiveMetresAlongTheRay()
+        {
+            Choose("Vertex");
+            // From the hand at (0.2, 1.2, 0.3): 4.9 m across the floor is over 5 m along the ray.
+            Vertices(0.2f, 5.2f);
+            Assert.Empty(VertexNames());
+            Vertices(0.2f, 4.8f);
+            Assert.Equal(new[] { "Vertex_1" }, VertexNames());
+        }
+
+        [Fact]
         public void VertexGripDragsAndHeldBDeletesEveryHalfSecond()
         {
             Choose("Vertex");

@@ -1,3 +1,4 @@
+using System.Linq;
 using PVR;
 using PVR.Unity;
 using UnityEngine;
@@ -21,19 +22,22 @@ namespace Tests
         }
 
         [Fact]
-        public void ButtonShowsHoverSprite()
+        public void ButtonShowsHoverThenPressWhileTheTriggerIsHeld()
         {
             Guardian();
             var normal = SpriteOf(Next);
+            var sprites = Find(Next).GetComponent<Button>().spriteState;
             Lines("aim right " + Next, "frames 1");
-            Assert.Same(Find(Next).GetComponent<Button>().spriteState.highlightedSprite, SpriteOf(Next));
+            Assert.Same(sprites.highlightedSprite, SpriteOf(Next));
+            Lines("press right trigger", "frames 2");
+            Assert.Same(sprites.pressedSprite, SpriteOf(Next));
             AimAt(new Vector3(0.2f, 0, 2));
             Lines("frames 1");
             Assert.Same(normal, SpriteOf(Next));
         }
 
         [Fact]
-        public void ToggleHoverAndClickSetsSitGround()
+        public void ToggleHoverAndClickSetsSitGroundAndASecondClickSwitchesTheSetBack()
         {
             // 200 frames: the floor's pending moves, which would lower the ground again, are over.
             Guardian(200);
@@ -44,6 +48,14 @@ namespace Tests
             Trigger();
             Assert.True(Find("Button_Quick_Sit").GetComponent<Toggle>().isOn);
             Assert.Equal(0.3f, MainScript.Instance.currentGroundY, 3);
+            Click("Button_Quick_Stand");
+            Assert.False(Find("Button_Quick_Sit").GetComponent<Toggle>().isOn);
+            Assert.Equal(0f, MainScript.Instance.currentGroundY, 3);
+            Click("Button_Quick_Small");
+            Click("Button_Quick_Middle");
+            Assert.False(Find("Button_Quick_Small").GetComponent<Toggle>().isOn);
+            var pillar = Find("SafeAreaGrid").transform.Cast<Transform>().First(t => t.GetComponent<MeshFilter>() == null).localPosition;
+            Assert.Equal(PvrGuardian.getDistanceFromSize(PvrGuardian.SizeType.Middle), new Vector2(pillar.x, pillar.z).magnitude, 3);
         }
 
         [Fact]
@@ -71,6 +83,8 @@ namespace Tests
         public void MenusTurnAfterHeadTurnsOver45Degrees()
         {
             Guardian();
+            Lines("head 0 1.6 0 -12", "frames 30");
+            Assert.Equal(0f, Yaw("CanvasRoot"), 1);
             Lines("head 0 1.6 0 40", "frames 30");
             Assert.Equal(0f, Yaw("CanvasRoot"), 1);
             Lines("head 0 1.6 0 50", "frames 5");
@@ -163,29 +177,22 @@ namespace Tests
         }
 
         [Fact]
-        public void ResumePicksControllerImagesForLanguage()
+        public void ControllerImagesFollowTheRegistryLanguageAtStartAndOnResume()
         {
-            Guardian();
-            var input = runner.guardian.input;
             using (var language = new LanguageSetting())
             {
-                void Language(int value)
-                {
-                    language.Set(value);
-                    LocalizationManager.Instance.LoadLanguage();
-                }
-
-                Language(0);
-                Lines("pause", "resume");
+                language.Set(0);
+                Guardian();
+                var input = runner.guardian.input;
                 Assert.Same(input.spriteControllerImageLeftZh, SpriteOf("ControllerImageLeft"));
                 Assert.Same(input.spriteControllerImageRightZh, SpriteOf("ControllerImageRight"));
-                Language(1);
+                language.Set(1);
                 Lines("pause");
                 Assert.Same(input.spriteControllerImageRightZh, SpriteOf("ControllerImageRight"));
                 Lines("resume");
                 Assert.Same(input.spriteControllerImageLeftEn, SpriteOf("ControllerImageLeft"));
                 Assert.Same(input.spriteControllerImageRightEn, SpriteOf("ControllerImageRight"));
-                Language(2);
+                language.Set(2);
                 Lines("pause", "resume");
                 Assert.Same(input.spriteControllerImageRightZh, SpriteOf("ControllerImageRight"));
             }

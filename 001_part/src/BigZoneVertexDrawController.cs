@@ -79,12 +79,8 @@ public class BigZoneVertexDrawController : BaseController
             Ray ray = new Ray(MainScript.Instance.GetControllerPos(mainAim), MainScript.Instance.GetControllerForward(mainAim));
             if (groundPlane.Raycast(ray, out float enter))
             {
-                // 归一化后的法线和射线方向
-                Vector3 rayDirection = ray.direction.normalized;
-                Vector3 normal = groundPlane.normal;
-
                 // 计算沿射线的距离
-                float distance = enter * Mathf.Abs(Vector3.Dot(rayDirection, normal));
+                float distance = enter;
                 if (distance < MAX_DISTANCE)
                 {
                     Vector3 hitPoint = ray.GetPoint(enter);
@@ -315,12 +311,8 @@ public class BigZoneVertexDrawController : BaseController
         Ray ray = new Ray(rayPos, rayDirection);
         if (groundPlane.Raycast(ray, out float enter))
         {
-            // 归一化后的法线和射线方向
-            Vector3 rayDirection2 = ray.direction.normalized;
-            Vector3 normal = groundPlane.normal;
-
             // 计算沿射线的距离
-            float distance = enter * Mathf.Abs(Vector3.Dot(rayDirection2, normal));
+            float distance = enter;
             if (distance < MAX_DISTANCE)
             {
                 Vector3 hitPoint = ray.GetPoint(enter);
@@ -372,12 +364,8 @@ public class BigZoneVertexDrawController : BaseController
         Ray ray = new Ray(rayPos, rayDirection);
         if (groundPlane.Raycast(ray, out float enter))
         {
-            // 归一化后的法线和射线方向
-            Vector3 rayDirection2 = ray.direction.normalized;
-            Vector3 normal = groundPlane.normal;
-
             // 计算沿射线的距离
-            float distance = enter * Mathf.Abs(Vector3.Dot(rayDirection2, normal));
+            float distance = enter;
             if (distance < MAX_DISTANCE)
             {
                 Vector3 hitPoint = ray.GetPoint(enter);

@@ -84,6 +84,7 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
         {
             // On resume the language may have changed, so the controller images are re-picked.
             // Japanese shares the zh sprites.
+            LocalizationManager.Instance.LoadLanguage();
             Language cur_language = LocalizationManager.Instance.getLanguage();
             if (cur_language == Language.zh || cur_language == Language.ja)
             {
@@ -185,7 +186,7 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
                     controllerLeftGo.transform.localRotation = MainScript.Instance.GetControllerRotation(MainScript.AimType.Left);
 
                     followControllerImage(MainScript.Instance.GetControllerPos(MainScript.AimType.Left), controllerLeftImage);
-                    startControllerAimRayCast(MainScript.AimType.Left, controllerLeftGo, aimHelperLeftEntity, aimHelperLeftPoint, ref lastDistanceLeft, MainScript.EventType.Move, MainScript.EventType.None, ref buttonStatusDict, controllerLeftRay);
+                    startControllerAimRayCast(MainScript.AimType.Left, controllerLeftGo, aimHelperLeftEntity, aimHelperLeftPoint, ref lastDistanceLeft, MainScript.EventType.Move, _leftTriggerPress ? MainScript.EventType.Down : MainScript.EventType.None, ref buttonStatusDict, controllerLeftRay);
                 }
 
                 if (_isRightConnected)
@@ -194,7 +195,7 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
                     controllerRightGo.transform.localRotation = MainScript.Instance.GetControllerRotation(MainScript.AimType.Right);
 
                     followControllerImage(MainScript.Instance.GetControllerPos(MainScript.AimType.Right), controllerRightImage);
-                    startControllerAimRayCast(MainScript.AimType.Right, controllerRightGo, aimHelperRightEntity, aimHelperRightPoint, ref lastDistanceRight, MainScript.EventType.Move, MainScript.EventType.None, ref buttonStatusDict, controllerRightRay);
+                    startControllerAimRayCast(MainScript.AimType.Right, controllerRightGo, aimHelperRightEntity, aimHelperRightPoint, ref lastDistanceRight, MainScript.EventType.Move, _rightTriggerPress ? MainScript.EventType.Down : MainScript.EventType.None, ref buttonStatusDict, controllerRightRay);
                 }
             }
 
@@ -357,8 +358,8 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
 
     public void OnButtonPress(PVRButtonEventData data)
     {
-        // This dictionary is filled by the ray cast but never passed on, so button presses do not
-        // update the per-frame button status.
+        // This dictionary is filled by the ray cast but never passed on; while the trigger is held,
+        // LateUpdate's Move carries the Down that shows the press sprite.
         Dictionary<GameObject, MainScript.ButtonStatus> buttonStatusDict = new Dictionary<GameObject, MainScript.ButtonStatus>();
         if (data.hand == 0 && data.btn == pvrButton.Trigger)
         {

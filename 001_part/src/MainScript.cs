@@ -456,9 +456,8 @@ public class MainScript : MonoBehaviour
         // and only their yaw is animated.
         canvasRoot.transform.position = GetHeadPos();
         var curY = headObj.transform.localEulerAngles.y;
-        // localEulerAngles.y is in 0..360, so a turn that crosses 0 (350 to 10) gives a delta of
-        // 340 and also passes the 45 degree threshold.
-        var deltaRotateY = m_lastRotateY - curY;
+        // The signed turn in -180..180, so a small turn across 0 (350 to 10) stays small.
+        var deltaRotateY = Mathf.DeltaAngle(curY, m_lastRotateY);
 
         if (!m_isRotating)
         {

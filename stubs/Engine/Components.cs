@@ -107,16 +107,34 @@ namespace UnityEngine.UI
         public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
     }
 
+    /// <summary>A set of toggles of which one is on: a toggle turning on turns the others off.</summary>
+    public class ToggleGroup : MonoBehaviour
+    {
+        internal readonly List<Toggle> toggles = new List<Toggle>();
+    }
+
     public class Toggle : Selectable
     {
         public class ToggleEvent : UnityEvent<bool> { }
         bool m_isOn;
+        ToggleGroup m_group;
         public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-        /// <summary>Setting a different value raises onValueChanged(value).</summary>
+        public ToggleGroup group
+        {
+            get => m_group;
+            set { m_group?.toggles.Remove(this); m_group = value; m_group?.toggles.Add(this); }
+        }
+        /// <summary>Setting a different value raises onValueChanged(value); turning on first turns the group's others off.</summary>
         public bool isOn
         {
             get => m_isOn;
-            set { if (m_isOn == value) return; m_isOn = value; onValueChanged.Invoke(value); }
+            set
+            {
+                if (m_isOn == value) return;
+                m_isOn = value;
+                if (value && m_group != null) foreach (var other in m_group.toggles) if (other != this) other.isOn = false;
+                onValueChanged.Invoke(value);
+            }
         }
     }
 }

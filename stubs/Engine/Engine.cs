@@ -24,8 +24,9 @@ namespace UnityEngine
         public static string PersistentDataPath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "PersistentData");
         public static string StreamingAssetsPath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "StreamingAssets");
 
-        /// <summary>First live scene object with that name (inactive ones too), or null.</summary>
-        public static GameObject Find(string name) => objects.FirstOrDefault(g => g.name == name);
+        /// <summary>First live scene object with that name active in the hierarchy, else the first inactive one, or null.</summary>
+        public static GameObject Find(string name) =>
+            objects.FirstOrDefault(g => g.name == name && g.activeInHierarchy) ?? objects.FirstOrDefault(g => g.name == name);
 
         /// <summary>An asset object, outside the scene: no lifecycle, not found, not hit; Instantiate it to use it.</summary>
         public static GameObject CreatePrefab(string name)
@@ -201,7 +202,8 @@ namespace UnityEngine
         internal static void Activate(Component c)
         {
             if (!(c is MonoBehaviour mb) || mb.destroyed) return;
-            if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); }
+            // As the engine does on entering play, each behaviour hears OnApplicationPause(false) just after its Awake.
+            if (!mb.awoken) { mb.awoken = true; Call(mb, "Awake"); if (!mb.destroyed) Call(mb, "OnApplicationPause", false); }
             if (mb.enabled && !mb.destroyed && mb.gameObject.activeInHierarchy) CallEnable(mb);
         }
 

@@ -20,6 +20,12 @@ namespace UnityEngine
         public static float Atan2(float y, float x) => (float)Math.Atan2(y, x);
         public static float Sqrt(float f) => (float)Math.Sqrt(f);
         public static int CeilToInt(float f) => (int)Math.Ceiling(f);
+        /// <summary>The shortest signed turn from current to target, in (-180, 180] degrees.</summary>
+        public static float DeltaAngle(float current, float target)
+        {
+            float delta = (float)(((target - current) % 360.0 + 360.0) % 360.0);
+            return delta > 180 ? delta - 360 : delta;
+        }
     }
 
     public struct Vector2
