@@ -14,6 +14,10 @@ namespace Tests
         // The boundary an earlier run left in the runtime (runtime coordinates: x, -z).
         private static readonly pvrVector2f[] Stored = { P(-1, -1), P(2, -1), P(2, 1.5f), P(-1, 1.5f) };
 
+        // Forward-only's set-up lines: the stored boundary (Stored, as a script line), tracking, the head and the right hand, 5 frames.
+        private static readonly string[] ForwardOnlySetup =
+            { "boundary -1,-1 2,-1 2,1.5 -1,1.5", "config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 5" };
+
         private static pvrVector2f P(float x, float y) => new pvrVector2f { x = x, y = y };
 
         private static ScanningMode Tile(int i) => Find("Scanning_Big_" + i).GetComponent<ScanningMode>();
@@ -186,11 +190,10 @@ namespace Tests
         [Fact]
         public void ResetForwardFromAScriptDrawsTheBoundaryLineAndNextSendsItBackWithTheNewYaw()
         {
-            string output = RunStart("guardian -ResetFroward", string.Join("\n",
-                "boundary -1,-1 2,-1 2,1.5 -1,1.5", "config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0",
-                "frames 5", "show ForwardBoundaryLine", "head 0.5 1.6 -0.8 30", "frames 2",
+            string output = RunStart("guardian -ResetFroward", string.Join("\n", ForwardOnlySetup.Concat(new[] {
+                "show ForwardBoundaryLine", "head 0.5 1.6 -0.8 30", "frames 2",
                 "aim right Canvas_big_zone_create_forward", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 2",
-                "aim right Button_BigZoneCreateForward_Next", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 2"));
+                "aim right Button_BigZoneCreateForward_Next", "frames 1", "press right trigger", "frames 2", "release right trigger", "frames 2" })));
             Assert.Contains("line=[(-1,-1.5,1) (2,-1.5,1) (2,-1.5,-1.5) (-1,-1.5,-1.5) (-1,-1.5,1)]", output);
             Assert.Contains("[start] the program quit\nscreen=Canvas_big_zone_create_forward", output.Replace("\r", ""));
             Assert.Contains("centre=(0.5,-1.5,0.8) yaw=5.76 points=(-1,-1) (2,-1) (2,1.5) (-1,1.5)", output);
@@ -202,7 +205,7 @@ namespace Tests
             Start("guardian");
             // Stands for the -ResetFroward command-line flag, which MainScript reads from Environment.GetCommandLineArgs.
             typeof(MainScript).GetField("onlyResetForward", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(Main, true);
-            Lines("boundary -1,-1 2,-1 2,1.5 -1,1.5", "config slam_tracking_mode 1", "config eye_height 1.5", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 5");
+            Lines(ForwardOnlySetup);
         }
 
         [Fact]
