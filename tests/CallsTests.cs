@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using PVR;
@@ -43,6 +44,20 @@ namespace Tests
             back.importLine("// cSizeType = 1");
             back.importLine("gUVScale = 2 = 3");
             Assert.Equal(text, back.exportContent());
+
+            // Under a comma-decimal culture the list keeps its points.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(lines[0], guardian.exportContent().Split('\n')[0]);
+                back.importLine(lines[0]);
+                Assert.Equal(guardian.gGeometry, back.gGeometry);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]

@@ -1,9 +1,12 @@
+using System;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using PVR;
 using PVR.Input;
 using Tobii.StreamEngine;
 using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 using P = TobiiManager.Panel;
@@ -74,6 +77,20 @@ namespace Tests
         public void AnomalyPagesWithControllerButtons()
         {
             Open(P.AUTO_REGULATION_ANOMALY_1);
+            // On a headset with no keyboard attached, the page's frames run without an error.
+            Keyboard.current = null;
+            var log = new StringWriter();
+            var console = Console.Out;
+            Console.SetOut(log);
+            try
+            {
+                Lines("frames 2");
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            Assert.DoesNotContain("Exception", log.ToString());
             Assert.Equal("High", Find("RightImage").GetComponent<Image>().sprite.name);
             Press("b");
             Assert.Equal("Panel_AutoRegulationAnomaly1", Screen);

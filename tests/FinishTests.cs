@@ -26,8 +26,7 @@ namespace Tests
 
         private static bool PanelShown => Find("Canvas_big_zone_spatial_scanning").GetComponent<Canvas>().enabled;
 
-        // As Guardian(), with the runtime suggesting the floor at y, run past the floor moves that Create ground
-        // queues (each one re-applies the found floor when it ends).
+        // As Guardian(), with the runtime suggesting the floor at y, run past Create ground's floor move.
         private void GuardianOnFloor(string y)
         {
             Start("guardian");
@@ -141,10 +140,11 @@ namespace Tests
             Lines("head 1 1.6 -2", "frames 2");
             Click("Canvas_big_zone_create_forward");
             string Centres() => string.Join(" ", Tiles().Select(t => t.localPosition.x.ToString("0.#") + "," + t.localPosition.z.ToString("0.#")));
-            // 13 m x 5 m centred at (1, 2): rings out to ceil(13/4) / 2 = 2; tiles whose centre lies past half the box are dropped.
+            // 13 m x 5 m centred at (1, 2): rings out to ceil(13/4) / 2 = 2; tiles wholly past the box are dropped,
+            // and the rest reach its edges.
             Main.RefreshGroundPosList(new List<Vector3> { new Vector3(-5.5f, 0, -0.5f), new Vector3(7.5f, 0, -0.5f), new Vector3(7.5f, 0, 4.5f), new Vector3(-5.5f, 0, 4.5f) });
             Main.SwitchViewWithPush(Main.canvas_big_zone_spatial_scanning);
-            Assert.Equal("1,2 -3,2 5,2", Centres());
+            Assert.Equal("1,2 -3,-2 -3,2 -3,6 1,-2 1,6 5,-2 5,2 5,6 -7,-2 -7,2 -7,6 9,-2 9,2 9,6", Centres());
             Main.onBack();
             Lines("frames 1");
             Main.RefreshGroundPosList(new List<Vector3>());

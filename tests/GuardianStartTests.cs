@@ -80,12 +80,11 @@ namespace Tests
             Lines("frames 70");
             Assert.True(Unlocked("BigZoneCreateGround_Next"));
             Assert.True(Unlocked("BigZoneCreateGround_Redo"));
-            // The floor settles on the suggestion once the moves started on every Auto frame are done;
-            // the ground is never raised above its reset value 0.
-            Lines("frames 60");
+            // The floor has moved once onto the suggestion; the ground is never raised above its reset value 0.
             Near(0.05f, FloorY);
             Near(0, Ground);
 
+            // Redo at once: no later floor move switches the screen back.
             Click("Button_BigZoneCreateGround_Redo");
             Lines("hand left -0.2 -0.3 0.3 0 0", "hand right 0.2 -0.2 0.3 0 0", "frames 2");
             Near(-0.3f, Ground);
@@ -103,13 +102,19 @@ namespace Tests
         }
 
         [Fact]
-        public void HigherSuggestionDuringTheCountRestartsIt()
+        public void HigherSuggestionDuringTheCountRestartsItAndTheScreenStartsAfreshEachTime()
         {
             Start("guardian");
             Lines("config slam_tracking_mode 1", "head 0 1.6 0", "hand right 0.2 1.2 0.3 0 0", "frames 40", "config suggest_floor_level_height 0.1", "frames 50");
             Near(-0.1f, FloorY);
             Lines("frames 70");
             Near(0.1f, FloorY, 0.005f);
+            // Back on the screen, a lower suggestion than the last one is taken.
+            Lines("config suggest_floor_level_height 0.02");
+            Click("Button_BigZoneCreateGround_Next");
+            Click("Button_BigZoneCreateForward_Back");
+            Lines("frames 120");
+            Near(0.02f, FloorY, 0.005f);
         }
 
         [Fact]
@@ -178,6 +183,13 @@ namespace Tests
             Near(50, Yaw(cross));
             Lines("hand right 0.2 1.2 0.3 0 60", "frames 2");
             Near(50, Yaw(cross));
+            // A long drag released on a button clicks nothing, and still ends the drag.
+            AimAt(cross.Find("Front_Line").position);
+            Lines("frames 1", "press right trigger", "frames 95", "aim right Button_BigZoneTrimForward_Next", "frames 1", "release right trigger", "frames 2");
+            Assert.Equal("Canvas_big_zone_trim_forward", Screen);
+            float yaw = Yaw(cross);
+            Lines("hand right 0.2 1.2 0.3 0 60", "frames 2");
+            Near(yaw, Yaw(cross));
 
             AimAt(cross.Find("Cross_Origin").position);
             Lines("frames 1", "press right trigger", "frames 2");

@@ -72,10 +72,11 @@ public class AutoTuneIPD : MonoBehaviour
             }
             
             // Steps are rate-limited by timer, which is reset to 0 and counts back up past 0.1 s
-            // in Update. The first check relies on the initial value of 0.2.
+            // in Update. The first check relies on the initial value of 0.2. No step is taken
+            // from the placeholder 0 before the service has reported an IPD.
             if (leftX < 0.4 || rightX > 0.6)
             {
-                if (ipd < 72 && timer > 0.1)
+                if (ipd >= 58 && ipd < 72 && timer > 0.1)
                 {
                     ipd++;
                     setIpd();

@@ -44,10 +44,12 @@ public class AutoregulationAnomaly : MonoBehaviour
 
     /// <summary>
     /// Keyboard input mirrors the controller buttons; Keyboard.current is null when no keyboard is
-    /// present.
+    /// present, and then only the buttons work.
     /// </summary>
     private void Update()
     {
+        if (Keyboard.current == null)
+            return;
         if (Keyboard.current.enterKey.wasPressedThisFrame)
         {
             TobiiManager.instance.ChangePanel(AutoregulationPage == Page.one ? TobiiManager.Panel.CALIBRATION_INSTRUCTION : TobiiManager.Panel.CALIBRATION);

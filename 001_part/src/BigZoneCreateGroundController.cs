@@ -70,10 +70,9 @@ public class BigZoneCreateGroundController : BaseController
                     checkFrame++;
                 }
             }
-            else {
-                // This branch runs on every Update while the state is Auto. It keeps starting
-                // one-second moves until the first one completes and OnMoveComplete switches to
-                // Free.
+            else if (checkFrame == 50) {
+                // The one-second move starts once; OnMoveComplete then switches to Free.
+                checkFrame++;
                 MainScript.Instance.safeAreaFloor.transform.DOMoveY(floorHeight, 1.0f, false).OnComplete(() => { OnMoveComplete(); });
             }
             btnNext.GetComponent<Image>().color = Color.gray;
@@ -127,10 +126,11 @@ public class BigZoneCreateGroundController : BaseController
         base.willAppear();
 
         float headPosY = MainScript.Instance.GetHeadPos().y;
-        // Resets the floor to 0 without saving and restarts the 50-frame count each time the
-        // screen appears.
+        // Resets the floor to 0 without saving and restarts the 50-frame count, and the highest
+        // suggestion, each time the screen appears.
         MainScript.Instance.ChangeSafeAreaYPosWithoutSave(0, headPosY, true, true);
         testStatus = FloorTestStatus.Auto;
+        floorHeight = float.MinValue;
         checkFrame = 0;
     }
 

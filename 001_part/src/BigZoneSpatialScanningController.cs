@@ -310,9 +310,9 @@ public class BigZoneSpatialScanningController : BaseController
                     {
                         Vector3 partOffset = new Vector3(i * squareSize, 0, j * squareSize);
                         Vector3 finalPos = offset + rotation * partOffset;
-                        // Drops tiles whose centre lies beyond half the bounding box; edge tiles
-                        // may still stick out past the outline.
-                        if (Mathf.Abs(partOffset.x) > boundWidth / 2f || Mathf.Abs(partOffset.z) > boundHeight / 2f)
+                        // Drops tiles that lie wholly beyond the bounding box; edge tiles may still
+                        // stick out past the outline.
+                        if (Mathf.Abs(partOffset.x) - squareSize / 2f >= boundWidth / 2f || Mathf.Abs(partOffset.z) - squareSize / 2f >= boundHeight / 2f)
                         {
                             continue;
                         }

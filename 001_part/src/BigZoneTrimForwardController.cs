@@ -130,9 +130,10 @@ public class BigZoneTrimForwardController : BaseController
 
     override public bool onTouchMove(MainScript.AimType aimType, Vector3 rayPos, Vector3 rayDirection, MainScript.EventType eventType, GameObject hitGameObject)
     {
-        // Events on any other object go to other handlers; a null hit is still accepted so a
-        // release off-target ends the drag.
-        if (hitGameObject != null && hitGameObject.name != "Canvas_big_zone_trim_forward" && !hitGameObject.name.EndsWith("_Line") && hitGameObject.name != "Cross_Origin")
+        // Events on any other object go to other handlers; a release there, or on nothing, still
+        // ends the drag.
+        bool otherObject = hitGameObject != null && hitGameObject.name != "Canvas_big_zone_trim_forward" && !hitGameObject.name.EndsWith("_Line") && hitGameObject.name != "Cross_Origin";
+        if (otherObject && eventType != MainScript.EventType.Up)
         {
             return false;
         }
@@ -146,7 +147,7 @@ public class BigZoneTrimForwardController : BaseController
                 currentCatchMode = CatchMode.None;
                 // The next grab of an arm takes a fresh base rotation.
                 needInitRotation = true;
-                return true;
+                return !otherObject;
         }
         return false;
     }

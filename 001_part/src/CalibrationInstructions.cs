@@ -35,6 +35,8 @@ public class CalibrationInstructions : MonoBehaviour
 
     private void Update()
     {
+        if (Keyboard.current == null)
+            return;
         if (Keyboard.current.enterKey.wasPressedThisFrame)
         {
             TobiiManager.instance.ChangePanel(TobiiManager.Panel.PANEL);

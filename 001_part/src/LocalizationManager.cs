@@ -87,6 +87,7 @@ public class LocalizationManager
             if (localKey != null)
             {
                 object language = localKey.GetValue("Language");
+                localKey.Close();
 
                 // A missing value gives null and a non-int value fails the cast; either exception
                 // is caught below, so the config is not reloaded and callbacks do not run.

@@ -301,9 +301,9 @@ public class PvrGuardian
     /// </summary>
     void updateKeyValue(string key, string value)
     {
-        // Unknown keys are ignored. float.Parse and int.Parse throw on malformed text and use the
-        // current culture, so a file written under a comma-decimal culture may not read back the
-        // same way.
+        // Unknown keys are ignored. float.Parse and int.Parse throw on malformed text and, but for
+        // gGeometry, use the current culture, so a file written under a comma-decimal culture may
+        // not read back the same way elsewhere.
         if (key == "gGeometry")
         {
             gGeometry = this.parseFloatArray(value);
@@ -552,7 +552,7 @@ public class PvrGuardian
         List<float> floatList = new List<float>();
         foreach (string s in strList)
         {
-            float f = float.Parse(s);
+            float f = float.Parse(s, System.Globalization.CultureInfo.InvariantCulture);
             floatList.Add(f);
         }
 
@@ -575,8 +575,8 @@ public class PvrGuardian
                 value += ",";
             }
             // Up to five decimals are kept, so coordinates are rounded to 0.00001 on each save and
-            // reload.
-            value += v.ToString("0.#####");
+            // reload. The decimal point is '.' in every culture, since ',' separates the values.
+            value += v.ToString("0.#####", System.Globalization.CultureInfo.InvariantCulture);
         }
 
         return value;

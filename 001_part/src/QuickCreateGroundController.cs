@@ -88,6 +88,8 @@ public class QuickCreateGroundController : BaseController
     {
         base.willAppear();
         videoPlayer.clip = videoAlps;
+        // Each visit starts from the head height, not from a fire height of an earlier visit.
+        firePosY = float.MaxValue;
     }
 
     public override void reloadSaveAreaData(PvrGuardian data)

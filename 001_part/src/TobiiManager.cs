@@ -95,10 +95,12 @@ public class TobiiManager : MonoBehaviour
 
                 List<string> urls = new List<string>();
                 // Pins the list so DeviceUrlReceiver can recover it from the user-data pointer;
-                // this handle is never freed here.
+                // the handle is freed once the enumeration has returned.
                 GCHandle handle = GCHandle.Alloc(urls);
 
-                if (Interop.tobii_enumerate_local_device_urls_internal(_api, _deviceUrlReceiver, GCHandle.ToIntPtr(handle)) == tobii_error_t.TOBII_ERROR_NO_ERROR)
+                tobii_error_t enumerateError = Interop.tobii_enumerate_local_device_urls_internal(_api, _deviceUrlReceiver, GCHandle.ToIntPtr(handle));
+                handle.Free();
+                if (enumerateError == tobii_error_t.TOBII_ERROR_NO_ERROR)
                 {
                     // The first non-empty URL wins; any others are ignored.
                     for (int i = 0; i < urls.Count; i++)

@@ -209,10 +209,10 @@ namespace UnityEngine.InputSystem
 {
     using UnityEngine.InputSystem.Controls;
 
-    /// <summary>Always present; its keys read the state Engine.PressKey sets.</summary>
+    /// <summary>Its keys read the state Engine.PressKey sets; a test sets current to null for a machine with no keyboard (Engine.Reset attaches one again).</summary>
     public class Keyboard
     {
-        public static Keyboard current { get; } = new Keyboard();
+        public static Keyboard current { get; set; } = new Keyboard();
         public KeyControl enterKey { get; } = new KeyControl("enter");
         public KeyControl escapeKey { get; } = new KeyControl("escape");
     }

@@ -86,6 +86,7 @@ namespace UnityEngine
             QuitRequested = false;
             pendingKeys.Clear();
             keysThisFrame.Clear();
+            if (InputSystem.Keyboard.current == null) InputSystem.Keyboard.current = new InputSystem.Keyboard();
             pendingMouse = null;
             mouseHeld = mouseUpThisFrame = false;
             mousePosition = Vector3.zero;
