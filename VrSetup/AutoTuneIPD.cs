@@ -30,7 +30,7 @@ public class AutoTuneIPD : MonoBehaviour
     {
         // Handlers are registered only while this panel is active and removed in OnDisable.
         ProtoManager.Instance.AddDelegateToDic(ProtoSocket.getIpd, ShowIPD);
-        ProtoManager.Instance.AddDelegateToDic(ProtoSocket.setIpd, setIpd2);
+        ProtoManager.Instance.AddDelegateToDic(ProtoSocket.setIpd, setIpdReply);
         EventManager.GetInstance().AddListener("TobiiWearableSubscribe", TobiiWearableSubscribeData);
         EventManager.GetInstance().AddListener("ButtonEvent", ButtonClick);
         autoIpdComplete = false;
@@ -159,15 +159,15 @@ public class AutoTuneIPD : MonoBehaviour
 
         IPDText.text = ipd.ToString("f1") + "mm";
 
-        float num = ((float)ipd - 58) * 5;
-        LeftLine.transform.localPosition = new Vector3(-num - 10, -20, 0);
-        LeftTriangle.transform.localPosition = new Vector3(-num - 10, -30, 0);
+        float offset = ((float)ipd - 58) * 5;
+        LeftLine.transform.localPosition = new Vector3(-offset - 10, -20, 0);
+        LeftTriangle.transform.localPosition = new Vector3(-offset - 10, -30, 0);
         
-        RightLine.transform.localPosition = new Vector3(num + 10, -20, 0);
-        RightTriangle.transform.localPosition = new Vector3(num + 10, -30, 0);
+        RightLine.transform.localPosition = new Vector3(offset + 10, -20, 0);
+        RightTriangle.transform.localPosition = new Vector3(offset + 10, -30, 0);
     }
 
-    void setIpd2(Parameter parameter)
+    void setIpdReply(Parameter parameter)
     {
         
     }

@@ -69,17 +69,17 @@ public class BigZoneCreateForwardController : BaseController
             if (size > 0) {
                 pvrVector2f[] boundary = new pvrVector2f [size];
                 pvrResult res = PVRSession.instance.client.getRoomSpaceBoundary(boundary, ref size);
-                float dimension = PVRSession.instance.client.getFloatConfig("eye_height", 0);
-                float floorHeight = MainScript.Instance.GetHeadPos().y;
+                float eyeHeight = PVRSession.instance.client.getFloatConfig("eye_height", 0);
+                float headPosY = MainScript.Instance.GetHeadPos().y;
                 // The "eye_height" value is negated and used as the floor y, and every boundary
                 // point is placed at that height.
-                MainScript.Instance.ChangeSafeAreaYPosAuto(-dimension, floorHeight);
+                MainScript.Instance.ChangeSafeAreaYPosAuto(-eyeHeight, headPosY);
                 if (res == pvrResult.pvr_success) {
                     pointsList = new List<Vector3>();
                     for (int i = 0; i < boundary.Length; i++) {
                         // The boundary's 2D y maps to negative z. For example, with h the
                         // "eye_height" value, (1, 2) becomes (1, -h, -2).
-                        Vector3 point = new Vector3(boundary[i].x, -dimension, -boundary[i].y);
+                        Vector3 point = new Vector3(boundary[i].x, -eyeHeight, -boundary[i].y);
                         pointsList.Add(point);
                     }
                     MainScript.Instance.RefreshGroundPosList(new List<Vector3>(pointsList));

@@ -160,12 +160,12 @@ public class BigZoneCreateGroundController : BaseController
 
     //-----------------------------功能函数-----------------------------
     public void onHandCreateGround_Fire(MainScript.AimType aimType) {
-        float leftPosY = MainScript.Instance.GetFireControllerPosY(aimType);
+        float firePosY = MainScript.Instance.GetFireControllerPosY(aimType);
         // Sets the floor 0.04 below the controller. For example, a controller at 0.10 gives a
         // floor at 0.06.
-        leftPosY = leftPosY - 0.04f;
+        firePosY = firePosY - 0.04f;
         float headPosY = MainScript.Instance.GetHeadPos().y;
-        MainScript.Instance.ChangeSafeAreaYPosWithoutSave(leftPosY, headPosY, true, false);
+        MainScript.Instance.ChangeSafeAreaYPosWithoutSave(firePosY, headPosY, true, false);
         testStatus = FloorTestStatus.Free;
     }
 

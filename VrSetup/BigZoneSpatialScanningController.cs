@@ -270,9 +270,9 @@ public class BigZoneSpatialScanningController : BaseController
         float minZ = float.MaxValue;
         float maxX = float.MinValue;
         float maxZ = float.MinValue;
-        List<Vector3> vertionList = MainScript.Instance.GetGroundPosList();
+        List<Vector3> vertexList = MainScript.Instance.GetGroundPosList();
         // With no ground points, a 20 by 20 square around the cross is used.
-        if (vertionList.Count == 0)
+        if (vertexList.Count == 0)
         {
             // 给一个正方形
             Vector3 originPos = MainScript.Instance.forwardCross_stationary.transform.localPosition;
@@ -283,12 +283,12 @@ public class BigZoneSpatialScanningController : BaseController
         }
         else
         {
-            for (int i = 0; i < vertionList.Count; i++)
+            for (int i = 0; i < vertexList.Count; i++)
             {
-                if (vertionList[i].x < minX) minX = vertionList[i].x;
-                if (vertionList[i].z < minZ) minZ = vertionList[i].z;
-                if (vertionList[i].x > maxX) maxX = vertionList[i].x;
-                if (vertionList[i].z > maxZ) maxZ = vertionList[i].z;
+                if (vertexList[i].x < minX) minX = vertexList[i].x;
+                if (vertexList[i].z < minZ) minZ = vertexList[i].z;
+                if (vertexList[i].x > maxX) maxX = vertexList[i].x;
+                if (vertexList[i].z > maxZ) maxZ = vertexList[i].z;
             }
         }
         float boundWidth = maxX - minX;
@@ -326,11 +326,11 @@ public class BigZoneSpatialScanningController : BaseController
                         // The local position is flattened to y = 0, and the stored centre comes
                         // from this local position, matching the world head position only if the
                         // parent sits at the origin.
-                        Vector3 distance = square.transform.localPosition;
-                        distance.y = 0;
-                        square.transform.localPosition = distance;
+                        Vector3 localPosition = square.transform.localPosition;
+                        localPosition.y = 0;
+                        square.transform.localPosition = localPosition;
                         scanningBigOrigionPosList.Add(new
-                            Vector2(distance.x, distance.z));
+                            Vector2(localPosition.x, localPosition.z));
                     }
                 }
             }

@@ -328,8 +328,8 @@ public class BigZoneVertexDrawController : BaseController
                 // 创建预制体
                 if (vertexPrefab != null)
                 {
-                    GameObject vertext = GameObject.Instantiate(vertexPrefab, hitPoint, Quaternion.identity, vertexParentNode);
-                    vertext.name = "Vertex_" + currentPointIndex.ToString();
+                    GameObject vertex = GameObject.Instantiate(vertexPrefab, hitPoint, Quaternion.identity, vertexParentNode);
+                    vertex.name = "Vertex_" + currentPointIndex.ToString();
 
                     points.Add(hitPoint);
                     // 画线

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// </summary>
 public class ButtonScript : MonoBehaviour
 {
-    private Sprite normalSpirit;
+    private Sprite normalSprite;
     private GameObject buttonObject;
     private Button button;
     private Image image;
@@ -17,13 +17,13 @@ public class ButtonScript : MonoBehaviour
         button = buttonObject.GetComponent<Button>();
         image = buttonObject.GetComponent<Image>();
         // Cached before any status change so that Normal can restore the starting sprite.
-        normalSpirit= image.sprite;
+        normalSprite= image.sprite;
         Vector2 rtSize = buttonObject.GetComponent<RectTransform>().sizeDelta;
         // The collider matches the RectTransform size and is 0.01 deep, so physics rays can hit
         // the button.
-        BoxCollider boxColloder = buttonObject.AddComponent<BoxCollider>();
-        boxColloder.size = new Vector3(rtSize.x, rtSize.y, 0.01f);
-        boxColloder.center = new Vector3(0, 0, 0);
+        BoxCollider boxCollider = buttonObject.AddComponent<BoxCollider>();
+        boxCollider.size = new Vector3(rtSize.x, rtSize.y, 0.01f);
+        boxCollider.center = new Vector3(0, 0, 0);
     }
 
     public void setButtonStatus(MainScript.ButtonStatus buttonStatus)
@@ -41,7 +41,7 @@ public class ButtonScript : MonoBehaviour
         switch(buttonStatus) 
         {
             case MainScript.ButtonStatus.Normal:
-                image.sprite = normalSpirit;
+                image.sprite = normalSprite;
                 break;
             case MainScript.ButtonStatus.Hover:
                 image.sprite = button.spriteState.highlightedSprite;

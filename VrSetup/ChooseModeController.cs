@@ -30,18 +30,18 @@ public class ChooseModeController : BaseController
     public override void willAppear() 
     {
         base.willAppear();
-        SpriteState st = new SpriteState();
-        st.highlightedSprite = imageLeftAlps2;
-        st.pressedSprite = imageLeftAlps1;
-        st.selectedSprite = imageLeftAlps2;
-        buttonImageLeft.spriteState = st;
+        SpriteState leftState = new SpriteState();
+        leftState.highlightedSprite = imageLeftAlps2;
+        leftState.pressedSprite = imageLeftAlps1;
+        leftState.selectedSprite = imageLeftAlps2;
+        buttonImageLeft.spriteState = leftState;
 
 
-        SpriteState st2 = new SpriteState();
-        st2.highlightedSprite = imageRightAlps2;
-        st2.pressedSprite = imageRightAlps1;
-        st2.selectedSprite = imageRightAlps2;
-        buttonImageRight.spriteState = st2;
+        SpriteState rightState = new SpriteState();
+        rightState.highlightedSprite = imageRightAlps2;
+        rightState.pressedSprite = imageRightAlps1;
+        rightState.selectedSprite = imageRightAlps2;
+        buttonImageRight.spriteState = rightState;
 
     }
 

@@ -178,18 +178,18 @@ public class CustomCreateBorderController : BaseController
     }
 
 
-    public static bool GetPlaneInteractivePoint(Vector3 origin, Vector3 dir, float plane, ref Vector3 outPos)
+    public static bool GetPlaneIntersectPoint(Vector3 origin, Vector3 dir, float plane, ref Vector3 outPos)
     {
-        float[] planeVector, planePoint, pos, rot, outPoint;
+        float[] planeVector, planePoint, pos, direction, outPoint;
 
         // The normal only has to point along y. Its length cancels in t, so 3 gives the same point
         // as 1.
         planeVector = new float[] { 0, 3, 0 };
         planePoint = new float[] { 0, plane, 0 };
-        rot = new float[] { dir.x, dir.y, dir.z };
+        direction = new float[] { dir.x, dir.y, dir.z };
         pos = new float[] { origin.x, origin.y, origin.z };
 
-        outPoint = CalPlaneLineIntersectPoint(planeVector, planePoint, rot, pos,0);
+        outPoint = CalPlaneLineIntersectPoint(planeVector, planePoint, direction, pos,0);
         if (outPoint == null)
         {
             return false;
@@ -224,7 +224,7 @@ public class CustomCreateBorderController : BaseController
         Vector3 crossPoint = new Vector3();
 
 
-        if (!GetPlaneInteractivePoint(position, direction, floorY, ref crossPoint))
+        if (!GetPlaneIntersectPoint(position, direction, floorY, ref crossPoint))
         {
             return false;
         }
@@ -330,7 +330,7 @@ public class CustomCreateBorderController : BaseController
         return false;
     }
 
-    private void drawStart(Vector3 hitPoint, MainScript.AimType aimType)
+    private void drawStart(Vector3 rayPos, MainScript.AimType aimType)
     {
         // After a finished drawing, a new stroke goes to collideList2 so it extends the first
         // outline instead of replacing it.
@@ -382,8 +382,8 @@ public class CustomCreateBorderController : BaseController
             Debug.Log("画线结束,凸包点数:" + sortedCollideList.Count);
 
 
-            List<Vector2> _collideList = vector3ListToVector2List(sortedCollideList);
-            areaSize = GetArea(_collideList);
+            List<Vector2> hullPoints = vector3ListToVector2List(sortedCollideList);
+            areaSize = GetArea(hullPoints);
             Debug.Log("画线结束,面积:" + areaSize);
             // Example: a 1×1 square gives 1.0 and is rejected with a redraw. A 1.5×1.5 square
             // gives 2.25 and is kept.

@@ -41,8 +41,8 @@ public class EditTestScript : MonoBehaviour
                 && Mathf.Abs(newPosition.y - oldPosition.y) > 0.5f)
             {
                 // 移动摄像机
-                float radianX = (transform.localEulerAngles + Vector3.right * (newPosition.y - oldPosition.y) * 0.1f).x;
-                transform.localEulerAngles = new Vector3(radianX, transform.localEulerAngles.y, transform.localEulerAngles.z);
+                float angleX = (transform.localEulerAngles + Vector3.right * (newPosition.y - oldPosition.y) * 0.1f).x;
+                transform.localEulerAngles = new Vector3(angleX, transform.localEulerAngles.y, transform.localEulerAngles.z);
             }
             // The start is updated every held frame, so each rotation uses only that frame's
             // movement.

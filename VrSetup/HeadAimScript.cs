@@ -35,13 +35,13 @@ public class HeadAimScript : MonoBehaviour
     {
         int hmdButtons = PVR.Unity.PVRSession.instance.client.getIntConfig("hmd_buttons", 0);
         HmdButtonStates hmdButtonStates;
-        if (hmdButtons != lastHmdButtonStates
+        if (hmdButtons != lastHmdButtons
             && (hmdButtons & (int)(pvrHmdButton.pvrHmdButton_VolumeUp | pvrHmdButton.pvrHmdButton_VolumeDown)) != 0)
         {
             hmdButtonStates = HmdButtonStates.Down;
         }
-        else if (hmdButtons != lastHmdButtonStates
-            && (lastHmdButtonStates & (int)(pvrHmdButton.pvrHmdButton_VolumeUp | pvrHmdButton.pvrHmdButton_VolumeDown)) != 0)
+        else if (hmdButtons != lastHmdButtons
+            && (lastHmdButtons & (int)(pvrHmdButton.pvrHmdButton_VolumeUp | pvrHmdButton.pvrHmdButton_VolumeDown)) != 0)
         {
             hmdButtonStates = HmdButtonStates.Up;
         }
@@ -49,7 +49,7 @@ public class HeadAimScript : MonoBehaviour
         {
             hmdButtonStates = HmdButtonStates.Normal;
         }
-        lastHmdButtonStates = hmdButtons;
+        lastHmdButtons = hmdButtons;
         return hmdButtonStates;
     }
 
@@ -71,5 +71,5 @@ public class HeadAimScript : MonoBehaviour
     public GameObject primaryRayFrom;
     public MainScript mainScript;
 
-    private int lastHmdButtonStates;
+    private int lastHmdButtons;
 }

@@ -129,10 +129,10 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
             _isLeftConnected = isLeftConnected;
             _isRightConnected = isRightConnected;
 
-            int dashBoardClose = PVRSession.instance.client.getIntConfig("dashboard_on", 0);
+            int dashboardOn = PVRSession.instance.client.getIntConfig("dashboard_on", 0);
             // Any value other than 1, including the default 0 when the key is absent, counts as
             // closed. Controller visuals are shown only while this flag is true.
-            _isDashBoardClose = dashBoardClose != 1 ? true : false;
+            _isDashBoardClose = dashboardOn != 1;
 
             updateAimStatus();
         }
@@ -261,8 +261,8 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
                 // With no hit, the cursor is parked along the ray at the last hit distance, so it
                 // does not jump when the ray leaves the interface; the cursor itself is then
                 // hidden.
-                Vector3 ratateVector = result.ray.origin + result.ray.direction * lastDistance;
-                aimHelperEntity.transform.localPosition = ratateVector;
+                Vector3 cursorPosition = result.ray.origin + result.ray.direction * lastDistance;
+                aimHelperEntity.transform.localPosition = cursorPosition;
                 Vector3 localScale = aimHelperPoint.transform.localScale;
                 localScale.x = 0.008f + lastDistance * 0.01f;
                 localScale.y = localScale.x;

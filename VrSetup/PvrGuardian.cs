@@ -195,9 +195,9 @@ public class PvrGuardian
     /// </summary>
     /// <param name="headPos"></param>
     /// <returns></returns>
-    public List<Vector3> getGroundPointBySizeTypeWithAngleSpacing(int radius, float groundPosY, Vector3 headPos)
+    public List<Vector3> getGroundPointBySizeTypeWithAngleSpacing(int angleStep, float groundPosY, Vector3 headPos)
     {
-        Debug.Log("getGroundPointBySizeTypeWithAngleSpacing: radius" + radius + ", groundY" + groundPosY  + ", headPos" + headPos);
+        Debug.Log("getGroundPointBySizeTypeWithAngleSpacing: angleStep" + angleStep + ", groundY" + groundPosY  + ", headPos" + headPos);
         float x0 = headPos.x;
         float z0 = headPos.z;
         float y0 = groundPosY;
@@ -206,9 +206,9 @@ public class PvrGuardian
 
         float d = size;
         groundPosList = new List<Vector3>();
-        // The parameter named radius is really the angle step in degrees. A step of 0 would never
-        // end the loop, and a step above 360 yields only the point at angle 0.
-        for (int i = 0; i < 360; i += radius)
+        // The angle step is in degrees. A step of 0 would never end the loop, and a step above
+        // 360 yields only the point at angle 0.
+        for (int i = 0; i < 360; i += angleStep)
         {
             // 将角度转换为弧度  
             float angleInRadians = (float)(i * Math.PI / 180.0);

@@ -6,7 +6,7 @@ using UnityEngine.UI;
 /// </summary>
 public class ToggleScript : MonoBehaviour
 {
-    private Sprite normalSpirit;
+    private Sprite normalSprite;
     private GameObject toggleObject;
     private Toggle toggle;
     private Image image;
@@ -17,12 +17,12 @@ public class ToggleScript : MonoBehaviour
         toggle = toggleObject.GetComponent<Toggle>();
         image = toggleObject.GetComponent<Image>();
         // Cached before any status change so that Normal can restore the starting sprite.
-        normalSpirit = image.sprite;
+        normalSprite = image.sprite;
         Vector2 rtSize = toggleObject.GetComponent<RectTransform>().sizeDelta;
         // Same ray collider as ButtonScript: the RectTransform size, 0.01 deep.
-        BoxCollider boxColloder = toggleObject.AddComponent<BoxCollider>();
-        boxColloder.size = new Vector3(rtSize.x, rtSize.y, 0.01f);
-        boxColloder.center = new Vector3(0, 0, 0);
+        BoxCollider boxCollider = toggleObject.AddComponent<BoxCollider>();
+        boxCollider.size = new Vector3(rtSize.x, rtSize.y, 0.01f);
+        boxCollider.center = new Vector3(0, 0, 0);
     }
 
     public void setButtonStatus(MainScript.ButtonStatus buttonStatus)
@@ -39,7 +39,7 @@ public class ToggleScript : MonoBehaviour
         switch (buttonStatus)
         {
             case MainScript.ButtonStatus.Normal:
-                image.sprite = normalSpirit;
+                image.sprite = normalSprite;
                 break;
             case MainScript.ButtonStatus.Hover:
                 image.sprite = toggle.spriteState.highlightedSprite;
