@@ -129,7 +129,7 @@ public class AutoTuneIPD : MonoBehaviour
         message.message = ProtoSocket.setIpd;
         message.ready = true;
         message.parameter = new Parameter();
-        message.parameter.ipd = (double)ipd;
+        message.parameter.ipd = ipd;
         ConnectToServer.GetInstance().SendMessage(message);
     }
 

@@ -40,14 +40,13 @@ public class BigZoneCreateForwardController : BaseController
     void Update()
     {
         // The cross keeps its own height and takes only the head's x and z.
-        Vector4 vTempPosition = MainScript.Instance.forwardCross_follow.transform.localPosition;
+        Vector3 vTempPosition = MainScript.Instance.forwardCross_follow.transform.localPosition;
         vTempPosition.x = MainScript.Instance.GetHeadPos().x;
         vTempPosition.z = MainScript.Instance.GetHeadPos().z;
         MainScript.Instance.forwardCross_follow.transform.localPosition = vTempPosition;
         Vector3 dir = MainScript.Instance.GetHeadRotation().eulerAngles;
         // Only the head's yaw is used, so the cross stays level whatever the head's pitch or roll.
-        Quaternion k = Quaternion.Euler(0, dir.y, 0);
-        MainScript.Instance.forwardCross_follow.transform.localRotation = k;
+        MainScript.Instance.forwardCross_follow.transform.localRotation = Quaternion.Euler(0, dir.y, 0);
     }
 
     public override void willAppear()

@@ -178,8 +178,8 @@ public class BigZoneCreateGroundController : BaseController
         if (testStatus != FloorTestStatus.Artifial)
             return false;
 
-        // Logs every event except Move and the enum's default value.
-        if (eventType != MainScript.EventType.Move && eventType != default(MainScript.EventType))
+        // Logs every event except Move and None.
+        if (eventType != MainScript.EventType.Move && eventType != MainScript.EventType.None)
             Debug.Log("BigZoneCreateGroundController: onTouchEvent:" + aimType + "," + eventType);
         if (eventType == MainScript.EventType.Up) {
             onHandCreateGround_Fire(aimType);

@@ -67,7 +67,7 @@ public class BigZoneTrimForwardController : BaseController
                     if (deltaPosXZ.magnitude < MAX_DISTANCE)
                     {
                         // 更新MainScript.Instance.forwardCross_stationary的位置
-                        Vector4 forwardCrossStationaryPosition = MainScript.Instance.forwardCross_stationary.transform.localPosition;
+                        Vector3 forwardCrossStationaryPosition = MainScript.Instance.forwardCross_stationary.transform.localPosition;
                         forwardCrossStationaryPosition.x = newPosition.x;
                         forwardCrossStationaryPosition.z = newPosition.z;
                         MainScript.Instance.forwardCross_stationary.transform.localPosition = forwardCrossStationaryPosition;

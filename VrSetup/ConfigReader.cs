@@ -28,7 +28,6 @@ internal class ConfigReader
      */
     public PvrGuardian loadConfig(string filePath)
     {
-        PvrGuardian pvrGuardian = new PvrGuardian();
         string content = Resources.Load<TextAsset>("Text/pxr_guardian").text;
         return loadContent(content);
     }

@@ -225,13 +225,13 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
     {
         // Hit details are logged only for Down and Up events, to avoid logging every frame of
         // Move.
-        HitResult result = getAimHitObject(aimType, eventType == MainScript.EventType.Down || eventType == MainScript.EventType.Up ? true : false);
+        HitResult result = getAimHitObject(aimType, eventType == MainScript.EventType.Down || eventType == MainScript.EventType.Up);
         mainScript.DealGenericControllerButton(aimType, controllerGo, result.hitObject, buttonNum, eventType);
     }
 
     private void startControllerAimRayCast(MainScript.AimType aimType, GameObject controllerGo, GameObject aimHelperEntity, GameObject aimHelperPoint, ref float lastDistance, MainScript.EventType eventType, MainScript.EventType eventType2, ref Dictionary<GameObject, MainScript.ButtonStatus> buttonStatusDict, GameObject rayGo = null)
     {
-        HitResult result = getAimHitObject(aimType, eventType == MainScript.EventType.Down || eventType == MainScript.EventType.Up ? true : false);
+        HitResult result = getAimHitObject(aimType, eventType == MainScript.EventType.Down || eventType == MainScript.EventType.Up);
         mainScript.DealControllerEvent(aimType, controllerGo, result.hitObject, result.hitPoint, eventType, eventType2, ref buttonStatusDict);
 
         if (aimHelperEntity != null && aimHelperPoint != null)
@@ -330,9 +330,8 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
         }
 
         RaycastHit hitInfo;
-        Vector3 forward2 = controllerGo.transform.forward;
-        Ray ray = new Ray(controllerGo.transform.position, forward2);
-        bool isHit = Physics.Raycast(ray, out hitInfo, (float)rayLength);
+        Ray ray = new Ray(controllerGo.transform.position, controllerGo.transform.forward);
+        bool isHit = Physics.Raycast(ray, out hitInfo, rayLength);
         hitResult.ray = ray;
 
         if (needLog && isHit)

@@ -705,7 +705,7 @@ public class MainScript : MonoBehaviour
     {
         if (needUpdateFloor)
         {
-            Vector4 tmpPos = safeAreaFloor.transform.localPosition;
+            Vector3 tmpPos = safeAreaFloor.transform.localPosition;
             // The visible floor sits 0.1 below the ground value, and currentVisionGroundY records
             // that offset height. The grid uses the ground value itself.
             tmpPos.y = posY - 0.1f;
@@ -715,7 +715,7 @@ public class MainScript : MonoBehaviour
 
         if (needUpdateGrid)
         {
-            Vector4 tmpPos2 = safeAreaGrid.transform.localPosition;
+            Vector3 tmpPos2 = safeAreaGrid.transform.localPosition;
             tmpPos2.y = posY;
             safeAreaGrid.transform.localPosition = tmpPos2;
         }
@@ -776,10 +776,7 @@ public class MainScript : MonoBehaviour
     public void ShowCurrentSafeAreaFast()
     {
         Vector3 center = new Vector3(0, 0, 0);
-        var segments = 30;
-        var innerRadius = 0f;
-
-        var posList = m_pvrGuardian.getGroundPointBySizeTypeWithAngleSpacing(segments, innerRadius, center);
+        var posList = m_pvrGuardian.getGroundPointBySizeTypeWithAngleSpacing(30, 0, center);
 
 		int i = 0;
 		while (i < safeAreaGrid.transform.childCount) {
@@ -788,23 +785,16 @@ public class MainScript : MonoBehaviour
 		var showRadius = PvrGuardian.getDistanceFromSize(m_pvrGuardian.cSizeType);
         // 360 * 20 = 7200 segments. The ring has no parent yet and is attached to the grid just
         // below.
-        var ring = DrawRing("圆", default(Vector3), 360 * 20, showRadius, 0.025f);
-        var pos = ring.transform.position;
-        pos.x = 0;
-        pos.y = 0;
-        pos.z = 0;
-
+        var ring = DrawRing("圆", Vector3.zero, 360 * 20, showRadius, 0.025f);
         ring.transform.parent = safeAreaGrid.transform;
-        ring.transform.localPosition = pos;
+        ring.transform.localPosition = Vector3.zero;
 
         GameObject cubePrefab = (GameObject)Resources.Load("Prefabs/SafeAreaClinder");
 
         var currentIndex = 0;
-        foreach (var pos1 in posList)
+        foreach (var pos in posList)
         {
-            var cube = (GameObject)Instantiate(cubePrefab);
-            var tmpPos = pos1;
-            var rotation = cube.transform.rotation;
+            var cube = Instantiate(cubePrefab);
             //计算Y的朝向
 
             //index 0:90 1:60, 2:30, 3, 0, 4:-30, 5:-60, 6:-90
@@ -813,7 +803,7 @@ public class MainScript : MonoBehaviour
             cube.transform.Rotate(0, rotationY, 0, Space.Self);
 
             cube.transform.parent = safeAreaGrid.transform;
-            cube.transform.localPosition = tmpPos;
+            cube.transform.localPosition = pos;
 
             currentIndex++;
 

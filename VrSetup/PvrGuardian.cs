@@ -204,7 +204,6 @@ public class PvrGuardian
 
         float size = getDistanceFromSize(this.cSizeType);
 
-        float d = size;
         groundPosList = new List<Vector3>();
         // The angle step is in degrees. A step of 0 would never end the loop, and a step above
         // 360 yields only the point at angle 0.
@@ -213,9 +212,9 @@ public class PvrGuardian
             // 将角度转换为弧度  
             float angleInRadians = (float)(i * Math.PI / 180.0);
             // 计算圆上的点坐标  
-            float x = x0 + d * Mathf.Cos(angleInRadians);
+            float x = x0 + size * Mathf.Cos(angleInRadians);
             float y = y0;
-            float z = z0 + d * Mathf.Sin(angleInRadians);
+            float z = z0 + size * Mathf.Sin(angleInRadians);
             groundPosList.Add(new Vector3(x, y, z));
         }
         return groundPosList;

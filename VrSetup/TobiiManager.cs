@@ -488,7 +488,7 @@ public class TobiiManager : MonoBehaviour
             
             if( error != tobii_error_t.TOBII_ERROR_NO_ERROR)
             {
-                PiLog.i(instance, "set lens configuration: " + tobiiErrorMessage(error));;
+                PiLog.i(instance, "set lens configuration: " + tobiiErrorMessage(error));
             }
         }
     }
