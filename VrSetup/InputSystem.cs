@@ -59,7 +59,7 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
     /// </summary>
     private float lastDistanceLeft = 70.0f;
     private float lastDistanceRight = 70.0f;
-    private int showTips = 0;
+    private int noControllerFrames = 0;
     private static ControllerType controllerType = ControllerType.HAND;
 
 
@@ -114,15 +114,15 @@ public class InputSystem : MonoBehaviour, IPVRInputEventTarget
             {
                 // This counts consecutive frames with no controller, so the toast below fires only
                 // on the first frame of each disconnect rather than every frame.
-                showTips++;
+                noControllerFrames++;
             }
             else
             {
-                showTips = 0;
+                noControllerFrames = 0;
             }
             // The toast shows only when SLAM tracking mode is 0, which is the same condition under
             // which head aim takes over in updateAimStatus.
-            if(showTips == 1 && MainScript.Instance.GetSlamTrackingMode() == 0)
+            if(noControllerFrames == 1 && MainScript.Instance.GetSlamTrackingMode() == 0)
             {
                 MainScript.Instance.ShowToast(LocalizationManager.Instance.GetLocalizationData("tip_no_controller"), 10000);
             }
